@@ -1,0 +1,9 @@
+namespace NAssess.Engines.Reporting.Graphs {
+  public enum PointStyle
+  {
+    LightSquare,
+    LightCircle,
+    DarkSquare,
+    DarkCircle
+  };
+}

@@ -1,0 +1,9 @@
+using MyNHibernateContrib.TwoWayCollections;
+
+namespace NAssess.FollowUp
+{
+	public abstract class DigitalIncentive : Incentive
+	{
+		public abstract decimal Value { get; set; }
+	}
+}

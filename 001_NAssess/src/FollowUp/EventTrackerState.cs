@@ -1,0 +1,10 @@
+namespace NAssess.FollowUp
+{
+	public enum EventTrackerState
+	{
+		Dormant,
+		Active,
+		Completed,
+		Expired
+	}
+}

@@ -1,0 +1,8 @@
+namespace NAssess.FollowUp
+{
+	public enum IncentiveStyles
+	{
+		Guaranteed,
+		Lottery
+	}
+}

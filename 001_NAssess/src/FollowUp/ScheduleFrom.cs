@@ -1,0 +1,9 @@
+namespace NAssess.FollowUp
+{
+	public enum ScheduleFrom
+	{
+		OriginalEvaluation,
+		LastScheduledEvent,
+		LastCompletedEvent,
+	}
+}
