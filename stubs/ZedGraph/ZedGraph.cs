@@ -216,7 +216,7 @@ namespace ZedGraph {
 			g.SmoothingMode = SmoothingMode.AntiAlias;
 			g.TextRenderingHint = TextRenderingHint.AntiAlias;
 			g.Clear(Color.White);
-			Scale = (PaneRect.Width + PaneRect.Height) / 2 / 576f * 96f / 72f;
+			Scale = (PaneRect.Width + PaneRect.Height) / 2 / 576f;
 			using (Font axisFont = new Font("Arial", 14f * Scale, GraphicsUnit.Pixel))
 			using (Font titleFont = new Font("Arial", 14f * Scale, FontStyle.Bold, GraphicsUnit.Pixel)) {
 				float line = axisFont.GetHeight(g);
