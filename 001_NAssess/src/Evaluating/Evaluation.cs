@@ -11,7 +11,6 @@ namespace NAssess.Evaluating {
 	using log4net;
 	using MyNHibernateContrib.GenericCollections;
 	using MyNHibernateContrib.TwoWayCollections;
-	using NAssess.DataSets;
 	using NAssess.FollowUp;
 	using NAssess.Reporting;
 
@@ -404,7 +403,7 @@ namespace NAssess.Evaluating {
 			// we commit to eliminating them all.
 			foreach (EvaluationTracker tracker in this.FollowUps) {
 				if (tracker.TrackedEvents.Count > 1 ||
-					(tracker.TrackedEvents.Count == 1 && tracker.TrackedEvents[0].State != EventTracker.EventState.Available)) {
+					(tracker.TrackedEvents.Count == 1 && tracker.TrackedEvents[0].RespondedDate.HasValue)) {
 					// This study has essentially finished an event, so it's not safe to clear it
 					// without causing changes in what's expected.
 					return false;

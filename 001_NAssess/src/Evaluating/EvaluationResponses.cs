@@ -5,9 +5,7 @@ namespace NAssess.Evaluating {
 	using System.Xml;
 	using System.Xml.XPath;
 	using MyNHibernateContrib.GenericCollections;
-	using NAssess.DataSets;
 	using NAssess.Reporting;
-	using NerdBank.FormsSuite;
 	using NerdBank.Tools;
 
 	public class EvaluationResponses : IDictionaryWrapper<string, object> {

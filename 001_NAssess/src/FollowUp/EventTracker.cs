@@ -83,7 +83,7 @@ namespace NAssess.FollowUp
 		public DateTime ScheduledDate {
 			get {
 				DateTime? refDate;
-				if (StudyEvent.ScheduleFrom == ScheduleFrom.DateTracked || PreviousEvent == null)
+				if (StudyEvent.ScheduleFrom == ScheduleFrom.OriginalEvaluation || PreviousEvent == null)
 					refDate = EvaluationTracker.Evaluation.EndDate;
 				else {
 					switch (StudyEvent.ScheduleFrom) {
@@ -210,6 +210,8 @@ namespace NAssess.FollowUp
 			get {
 				if (CompletedDate != null)
 					return EventTrackerState.Completed;
+				else if (EventEvaluation != null)
+					return EventTrackerState.InProgress;
 				else if (DateTime.Now < ScheduledDate)
 					return EventTrackerState.Dormant;
 				else
@@ -259,7 +261,7 @@ namespace NAssess.FollowUp
 			if (ParticipationIncentiveSent) return null;
 
 			// send out the incentive
-			if (StudyEvent.ParticipatingIncentives.Style == IncentiveStyles.Digital) {
+			if (StudyEvent.ParticipatingIncentives.Style == IncentiveStyles.Guaranteed) {
 				return SendDigitalIncentive(StudyEvent.ParticipatingIncentives, mgr);
 			} else if (StudyEvent.ParticipatingIncentives.Style == IncentiveStyles.Lottery) {
 				LotteryPool = StudyEvent.ParticipatingIncentives;

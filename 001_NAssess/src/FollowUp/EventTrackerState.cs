@@ -5,6 +5,7 @@ namespace NAssess.FollowUp
 		Dormant,
 		Active,
 		Completed,
-		Expired
+		Expired,
+		InProgress
 	}
 }

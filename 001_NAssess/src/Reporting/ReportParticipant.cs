@@ -1,7 +1,7 @@
 using System;
 using System.Xml.Serialization;
 using NAssess.Engines.Reporting.Graphs;
-using MetaData.Demographics;
+using GenderType = MetaData.Demographics.GenderType;
 
 namespace NAssess.Reporting {
 	/// <summary>

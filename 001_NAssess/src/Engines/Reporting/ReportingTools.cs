@@ -66,7 +66,7 @@ namespace NAssess.Engines.Reporting
 		/// <param name="questionnaire">The questionnaire whose codebook holds the analysis scales.</param>
 		/// <param name="gender">The gender whose cutoffs are preferred.</param>
 		/// <returns>XmlDocument that is a reduced Codebook of analysis scales, containing attributes specifying cutoffs.</returns>
-		public static XmlDocument GetScaleCutoffs( Questionnaire questionnaire, GenderType gender )
+		public static XmlDocument GetScaleCutoffs( NAssess.Evaluating.Questionnaire questionnaire, GenderType gender )
 		{
 			if( questionnaire == null )
 			{
@@ -93,7 +93,7 @@ namespace NAssess.Engines.Reporting
 		}
 
 		private static void addCutoffAttribute( XPathNavigator nScale, XmlElement nCutoffs,
-			GenderType gender, char colorSuffix, Questionnaire questionnaire )
+			GenderType gender, char colorSuffix, NAssess.Evaluating.Questionnaire questionnaire )
 		{
 
 			string scaleIdValue = nScale.GetAttribute( "ID", "" );

@@ -13,7 +13,7 @@ namespace NAssess.Engines.Reporting
 	/// the XML report.
 	/// The purpose of this class is just to encorporate the FO into the main FO.
 	/// </summary>
-	public class StandardFO : FORenderingEngine
+	public class StandardFO : NAssess.Reporting.FORenderingEngine
 	{
 		private const string XsltStartPoint = "/Engines/Reporting/xslt.fo/main.xslt";
 		private const string XsltCacheName = "Xslt: " + XsltStartPoint;
