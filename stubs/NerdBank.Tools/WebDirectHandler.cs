@@ -19,18 +19,18 @@ namespace NerdBank.Tools {
 
 		public void ProcessRequest(HttpContext context) {
 			string contentType;
-			using (Stream result = Invoke(context.Request.Url.Query, out contentType)) {
+			using (Stream result = Invoke(context.Request.RawUrl, out contentType)) {
 				context.Response.ContentType = contentType;
 				result.CopyTo(context.Response.OutputStream);
 			}
 		}
 
-		/// <summary>Calls the [WebDirect] method that <paramref name="query"/> names, its parameters bound by name
+		/// <summary>Calls the [WebDirect] method that <paramref name="url"/>'s query names, its parameters bound by name
 		/// from the rest of the query: repeated keys fill an array, absent ones are null or the type's default.</summary>
 		/// <exception cref="HttpException">404 when there is no such method, 403 when it is not [WebDirect],
 		/// 400 when an argument does not convert or the method refuses its arguments.</exception>
-		public static Stream Invoke(string query, out string contentType) {
-			string q = query.TrimStart('?');
+		public static Stream Invoke(string url, out string contentType) {
+			string q = url.Substring(url.IndexOf('?') + 1);
 			int amp = q.IndexOf('&');
 			string[] target = HttpUtility.UrlDecode(amp < 0 ? q : q.Substring(0, amp)).Split('/');
 			NameValueCollection values = HttpUtility.ParseQueryString(amp < 0 ? "" : q.Substring(amp + 1));
