@@ -46,5 +46,131 @@ namespace NAssess {
                 resourceCulture = value;
             }
         }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to No plug-in responded to the tag {0}..
+        /// </summary>
+        internal static string NoPluginRespondedToTag {
+            get {
+                return ResourceManager.GetString("NoPluginRespondedToTag", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to XsltArguments may only be reset to null..
+        /// </summary>
+        internal static string OnlyResetXsltArguments {
+            get {
+                return ResourceManager.GetString("OnlyResetXsltArguments", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The URL must end with a slash (/)..
+        /// </summary>
+        internal static string UrlRequiresTrailingSlash {
+            get {
+                return ResourceManager.GetString("UrlRequiresTrailingSlash", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The Report property must be set first..
+        /// </summary>
+        internal static string SetReportFirst {
+            get {
+                return ResourceManager.GetString("SetReportFirst", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The stream must be writable..
+        /// </summary>
+        internal static string StreamUnwritable {
+            get {
+                return ResourceManager.GetString("StreamUnwritable", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to A number of zero or more is required..
+        /// </summary>
+        internal static string NonNegativeNumberRequired {
+            get {
+                return ResourceManager.GetString("NonNegativeNumberRequired", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to A number greater than zero is required..
+        /// </summary>
+        internal static string PositiveNumberRequired {
+            get {
+                return ResourceManager.GetString("PositiveNumberRequired", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The page number is out of range..
+        /// </summary>
+        internal static string PageOutOfRange {
+            get {
+                return ResourceManager.GetString("PageOutOfRange", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The evaluation ID must be positive..
+        /// </summary>
+        internal static string EvaluationIdMustBePositive {
+            get {
+                return ResourceManager.GetString("EvaluationIdMustBePositive", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The Evaluation property must be set first..
+        /// </summary>
+        internal static string EvaluationPropertyMustBeSet {
+            get {
+                return ResourceManager.GetString("EvaluationPropertyMustBeSet", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Responses cannot be saved at design time..
+        /// </summary>
+        internal static string SavingResponsesAtDesignTimeNotAllowed {
+            get {
+                return ResourceManager.GetString("SavingResponsesAtDesignTimeNotAllowed", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to This is supported only with the standard HTML engine..
+        /// </summary>
+        internal static string SupportedOnlyWithStandardHtmlEngine {
+            get {
+                return ResourceManager.GetString("SupportedOnlyWithStandardHtmlEngine", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The WebDirect URL must be an application-relative (~/) URL ending in .axd..
+        /// </summary>
+        internal static string InvalidWebDirectUrl {
+            get {
+                return ResourceManager.GetString("InvalidWebDirectUrl", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The view state is not valid..
+        /// </summary>
+        internal static string InvalidViewState {
+            get {
+                return ResourceManager.GetString("InvalidViewState", resourceCulture);
+            }
+        }
     }
 }

@@ -42,7 +42,7 @@ namespace NAssess.Engines
 				if("text/javascript".Length > 0)
 					doc.DocumentElement.SetAttribute("type", "text/javascript");
 
-				if(NAssess.Engines.NAssessSide.WebDirectUrl == null || webDirectRequest == null)
+				if(this.engine.WebDirectUrl == null || webDirectRequest == null)
 				{
 					// Without a web direct location to load the script from,
 					// load from the embedded resource instead.
@@ -53,7 +53,7 @@ namespace NAssess.Engines
 				}
 				else
 				{
-					doc.DocumentElement.SetAttribute("src", NAssess.Engines.NAssessSide.WebDirectUrl + webDirectRequest);
+					doc.DocumentElement.SetAttribute("src", this.engine.WebDirectUrl + webDirectRequest);
 					doc.DocumentElement.InnerText = " ";
 				}
 				return doc.CreateNavigator().Select("*");

@@ -6,7 +6,6 @@ namespace NAssess.Engines
 	using System.Security.Policy;
 	using System.Security.Permissions;
 	using NAssess;
-	using NAssess.Evaluating;
 
   /// <summary>
   /// Summary description for RenderingEngine.

@@ -7,7 +7,6 @@ using NAssess.Evaluating;
 using NAssess.FollowUp;
 using NAssess.Engines.Evaluation;
 using MyNHibernateContrib;
-using NAssess.Criteria;
 using System.Globalization;
 
 namespace TestNAssess.Evaluating

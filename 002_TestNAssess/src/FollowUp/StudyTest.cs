@@ -5,12 +5,7 @@ using System.Net.Mail;
 using NAssess;
 using NAssess.Evaluating;
 using NAssess.FollowUp;
-using NAssess.Surveying;
-using NAssess.Dynamic;
-using NAssess.Collections;
-using NAssess.General;
 using MyNHibernateContrib;
-using MyNHibernateContrib.Collections;
 using log4net.Config;
 using log4net;
 

@@ -45,7 +45,7 @@ namespace NAssess.Engines.Reporting
 				nParticipant.SetAttribute( "FriendlyName", participant.Name );
 				if ( participant.Gender != GenderType.Unspecified )
 					nParticipant.SetAttribute( "Gender", ( participant.Gender == GenderType.Male ) ? "M" : "F" );
-				foreach ( Evaluation e in participant.Evaluations )
+				foreach ( NAssess.Evaluating.Evaluation e in participant.Evaluations )
 				{
 					XmlElement nEval = (XmlElement) nParticipant.AppendChild( doc.CreateElement( "evaluation" ) );
 					nEval.SetAttribute( "id", e.Id.ToString() );

@@ -1,0 +1,12 @@
+#!/usr/bin/env bash
+# Builds NAssess, its stand-ins and its tests, and runs every test, with the local SMTP server
+# (127.0.0.1:2525, as 002_TestNAssess/App.config names it) that the e-mail tests send to.
+set -euo pipefail
+cd "$(dirname "$0")"
+export NASSESS_SMTP_LOG="$PWD/002_TestNAssess/bin/smtp.log"
+mkdir -p 002_TestNAssess/bin
+/usr/bin/python3 -u -m aiosmtpd -n -l 127.0.0.1:2525 > "$NASSESS_SMTP_LOG" 2>&1 &
+smtp=$!
+trap 'kill $smtp 2>/dev/null' EXIT
+for _ in $(seq 50); do (echo > /dev/tcp/127.0.0.1/2525) 2>/dev/null && break; sleep 0.2; done
+dotnet test 002_TestNAssess/TestNAssess.csproj "$@"
