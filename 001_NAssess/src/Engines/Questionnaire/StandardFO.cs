@@ -92,6 +92,7 @@ namespace NAssess.Engines.Questionnaire
 				// from the beginning.
 				writer.Flush();
 				intermediaryHtmlStream.Position = 0;
+				intermediaryHtmlStream.WriteTo(outStream);
 
 				// Send FO off to processor
 				try {
