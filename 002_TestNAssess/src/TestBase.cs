@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Net.Mail;
 using Microsoft.VisualStudio.TestTools.UnitTesting;
 using MyNHibernateContrib;
@@ -7,6 +8,7 @@ using NAssess;
 using NAssess.Evaluating;
 using NAssess.FollowUp;
 using NAssess.Reporting;
+using NHibernate.Tool.hbm2ddl;
 
 namespace TestNAssess {
 	/// <summary>What every test class shares: the manager over the database, and a fresh database for each test.</summary>
@@ -17,9 +19,21 @@ namespace TestNAssess {
 
 		public TestContext TestContext { get; set; }
 
+		/// <summary>A fresh database file in the test's deployment directory, with the tables of the mappings.</summary>
 		[TestInitialize]
 		public void InitializeDatabase() {
 			mgr = new TestManager();
+			string file = Path.Combine(TestContext.DeploymentDirectory, "NAssessTest.db");
+			DbMgr.Configuration.SetProperty(NHibernate.Cfg.Environment.ConnectionString, "Data Source=" + file);
+			File.Delete(file);
+			new SchemaExport(DbMgr.Configuration).Create(false, true);
+		}
+
+		/// <summary>Ends the test's session, flushing nothing of a test that failed.</summary>
+		[TestCleanup]
+		public void EndSession() {
+			if (TestContext.CurrentTestOutcome != UnitTestOutcome.Passed) DbMgr.Session.Clear();
+			DbMgr.EndSession();
 		}
 
 		protected static T GetOnlyItem<T>(IEnumerable<T> collection) {

@@ -467,7 +467,7 @@ namespace NAssess.Evaluating
 			get
 			{
 				if (assessmentsList == null)
-					assessmentsList = new ArrayList();
+					assessmentsList = new List<object>();
 				return assessmentsList;
 			}
 			set

@@ -46,7 +46,7 @@ namespace NAssess.FollowUp
 			get 
 			{
 				if( this.trackedEventsList == null )
-					this.trackedEventsList = new ArrayList();
+					this.trackedEventsList = new System.Collections.Generic.List<object>();
 				return this.trackedEventsList;
 			}
 			set
