@@ -33,7 +33,7 @@ namespace NAssess.Persistence {
 			return result;
 		}
 
-		/// <summary>NHibernate's map, seen also as an untyped dictionary (a missing key reads as null).</summary>
+		/// <summary>NHibernate's map, seen also as an untyped dictionary (a missing key reads as null, setting null removes it).</summary>
 		private class Map : PersistentGenericMap<object, object>, IDictionary {
 			public Map(ISessionImplementor session) : base(session) {
 			}
@@ -43,7 +43,10 @@ namespace NAssess.Persistence {
 
 			object IDictionary.this[object key] {
 				get { object value; return TryGetValue(key, out value) ? value : null; }
-				set { this[key] = value; }
+				set {
+					if (value == null) Remove(key);
+					else this[key] = value;
+				}
 			}
 
 			ICollection IDictionary.Keys => new List<object>(Keys);
