@@ -162,6 +162,7 @@ namespace NAssess.Engines.Reporting
 				// from the beginning.
 				writer.Flush();
 				intermediaryHtmlStream.Position = 0;
+				intermediaryHtmlStream.WriteTo(outStream);
 				try {
 					if (inlineFOFormatter != null) {
 						inlineFOFormatter(intermediaryHtmlStream);
