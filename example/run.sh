@@ -14,6 +14,9 @@ cp -r example/site/. "$SITE/"
 cp 001_NAssess/bin/Debug/net48/*.dll "$SITE/bin/"
 sed -i "s/port=\"2525\"/port=\"$SMTP_PORT\"/" "$SITE/web.config"
 
+for port in $PORT $FCGI_PORT $SMTP_PORT; do
+	if (echo > /dev/tcp/127.0.0.1/$port) 2>/dev/null; then echo "port $port is in use" >&2; exit 1; fi
+done
 pids=()
 trap 'kill "${pids[@]}" 2>/dev/null; wait' EXIT
 trap 'exit 130' INT TERM
@@ -42,6 +45,11 @@ http {
 }
 CONF
 nginx -c "$SITE/nginx/nginx.conf" -p "$SITE/nginx" & pids+=($!)
-for _ in $(seq 100); do curl -s -o /dev/null "http://127.0.0.1:$PORT/" && break; sleep 0.3; done
+until curl -s -o /dev/null "http://127.0.0.1:$PORT/"; do
+	kill -0 "${pids[@]}" 2>/dev/null || { echo "a server did not start: see $SITE" >&2; exit 1; }
+	sleep 0.3
+done
 echo "NAssess example: http://127.0.0.1:$PORT/   (site in $SITE; Ctrl-C stops it)"
-wait
+wait -n
+echo "a server stopped: see $SITE" >&2
+exit 1

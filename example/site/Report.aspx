@@ -9,7 +9,7 @@
 
 	protected void Page_Load(object sender, EventArgs e) {
 		foreach (LinkedReportUrl link in Area.LinkedReportUrls) // the control wants it absolute
-			link.UrlTemplate = new Uri(Request.Url, link.UrlTemplate).AbsoluteUri;
+			link.UrlTemplate = new Uri(Request.Url, link.UrlTemplate).ToString();
 		if (!IsPostBack) { // later requests get the report back from the area's view state
 			Report report = Sample.Assessment.ProduceReport();
 			foreach (Evaluation evaluation in Area.Manager.GetDataSetEvaluations(report.Questionnaire.Id)) {
@@ -19,6 +19,8 @@
 					MetaData.Demographics.GenderType.Unspecified).Evaluations.Attach(evaluation);
 			}
 			Area.Report = report;
+			int page; // the report's own links ask for a page: {1} in the LinkedReportUrl
+			if (int.TryParse(Request.QueryString["page"], out page) && page >= 1 && page <= report.HtmlPageCount) Area.PageNumber = page;
 		}
 	}
 
@@ -44,7 +46,7 @@
 <form runat="server">
 	<h2><asp:Literal ID="Heading" runat="server" /></h2>
 	<nassess:ReportArea ID="Area" runat="server" WebDirectUrl="~/NAssess.axd" OnRenderFO="Area_RenderFO">
-		<nassess:LinkedReportUrl AssessmentName="Happiness" UrlTemplate="Report.aspx" />
+		<nassess:LinkedReportUrl AssessmentName="Happiness" UrlTemplate="Report.aspx?page={1}" />
 	</nassess:ReportArea>
 	<p>
 		<asp:Button ID="Previous" runat="server" Text="Previous page" OnClick="Previous_Click" />

@@ -430,11 +430,13 @@ namespace NAssess.Web {
 				//handle the error
 				FieldsWithErrorsListLabel.Text += string.Join(", ", strBadFields);
 				FieldsWithErrorsListLabel.Visible = true;
+				IntroduceBadInputFieldsLabel.Visible = true;
 				this.isInErrorState = true;
 				return false;
 			}
 			else {
 				this.isInErrorState = false;
+				IntroduceBadInputFieldsLabel.Visible = false;
 			}
 
 			//save the responses to the database or something else we don't care about.
