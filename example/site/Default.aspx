@@ -1,6 +1,6 @@
 <%@ Page Language="C#" %>
 <html>
-<head><title>NAssess example</title></head>
+<head><meta charset="utf-8" /><title>NAssess example</title></head>
 <body>
 <h1>NAssess example</h1>
 <ul>

@@ -43,7 +43,7 @@
 	}
 </script>
 <html>
-<head><title>NAssess example: questionnaire</title></head>
+<head><meta charset="utf-8" /><title>NAssess example: questionnaire</title></head>
 <body>
 <p><a href="Default.aspx">Home</a> · <a href="Evaluation.aspx?pdf=1">This questionnaire as PDF</a></p>
 <form runat="server">

@@ -40,7 +40,7 @@
 	}
 </script>
 <html>
-<head><title>NAssess example: report</title></head>
+<head><meta charset="utf-8" /><title>NAssess example: report</title></head>
 <body>
 <p><a href="Default.aspx">Home</a> · <a href="Evaluation.aspx">Answer the questionnaire</a></p>
 <form runat="server">
