@@ -104,7 +104,9 @@ namespace NAssess.Engines.Reporting {
 
 			OnRendering(null);
 			try {
-				GetXslt().Transform(Report.Assessment.Template.XPath, XsltArguments, writer);
+				XmlTextReader templateReader = new XmlTextReader(new StringReader(Report.Assessment.Template.XmlString));
+				templateReader.XmlResolver = null;
+				GetXslt().Transform(templateReader, XsltArguments, writer);
 			} finally {
 				OnRendered(null);
 			}
