@@ -61,6 +61,7 @@ namespace NAssess.Engines.Reporting
 
 		private void OnReportConfigurationChanged(object sender, EventArgs e) {
 			XsltArguments = null;
+			_UserDataXml = null;
 		}
 
 		protected override void InitXsltArguments()
