@@ -9,4 +9,5 @@ mkdir -p 002_TestNAssess/bin
 smtp=$!
 trap 'kill $smtp 2>/dev/null' EXIT
 for _ in $(seq 50); do (echo > /dev/tcp/127.0.0.1/2525) 2>/dev/null && break; sleep 0.2; done
+kill -0 $smtp 2>/dev/null || { cat "$NASSESS_SMTP_LOG"; echo "The SMTP server did not start (is 127.0.0.1:2525 taken?)" >&2; exit 1; }
 dotnet test 002_TestNAssess/TestNAssess.csproj "$@"
