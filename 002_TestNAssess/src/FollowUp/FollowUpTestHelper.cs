@@ -7,7 +7,7 @@ namespace TestNAssess.FollowUp {
 	internal static class FollowUpTestHelper {
 		/// <summary>
 		/// A study of three events, the second repeating three times: the first a week after
-		/// the evaluation, each next one as soon as the one before it is completed.
+		/// the evaluation, the second as soon as the first is completed, the third a week after the second.
 		/// </summary>
 		internal static Study CreateConfiguration() {
 			Study study = new FollowUpStudy();
@@ -16,8 +16,8 @@ namespace TestNAssess.FollowUp {
 				studyEvent.Questionnaire = new Questionnaire();
 				studyEvent.MaxInvites = 3;
 				studyEvent.TimeBetweenInvites = TimeSpan.FromDays(2);
-				if (i == 0) studyEvent.WaitTime = TimeSpan.FromDays(7);
-				else studyEvent.ScheduleFrom = ScheduleFrom.LastCompletedEvent;
+				if (i != 1) studyEvent.WaitTime = TimeSpan.FromDays(7);
+				if (i != 0) studyEvent.ScheduleFrom = ScheduleFrom.LastCompletedEvent;
 				if (i == 1) studyEvent.Repeats = 3;
 				study.Events.Add(studyEvent);
 			}
