@@ -72,11 +72,15 @@ namespace TestNAssess {
 			}
 
 			public Incentive FindUnassignedIncentive(IncentiveCollection incentivePool) {
-				throw new NotImplementedException();
+				foreach (Incentive incentive in DbMgr.GetList<Incentive>()) {
+					if (incentivePool.Equals(incentive.Pool) && incentive.EventTracker == null) return incentive;
+				}
+				return null;
 			}
 
+			/// <summary>The address the participant gave as the "email" response of the tracked evaluation.</summary>
 			public MailAddress GetMailAddressFor(EventTracker eventTracker) {
-				throw new NotImplementedException();
+				return new MailAddress((string)eventTracker.EvaluationTracker.Evaluation.Responses["email"]);
 			}
 		}
 	}

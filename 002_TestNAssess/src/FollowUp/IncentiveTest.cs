@@ -1,0 +1,98 @@
+using System;
+using System.IO;
+using System.Net.Mail;
+using System.Threading;
+using System.Xml;
+using Microsoft.VisualStudio.TestTools.UnitTesting;
+using MyNHibernateContrib;
+using NAssess.Evaluating;
+using NAssess.FollowUp;
+
+namespace TestNAssess.FollowUp {
+	[TestClass]
+	public class IncentiveTest : TestBase {
+		/// <summary>A one-page rendering, so that a completed evaluation counts as wholly answered.</summary>
+		class OnePage : HtmlRenderingEngine {
+			public override Evaluation Evaluation { get; set; }
+			public override int PagesCount { get { return 1; } }
+			public override void ToHtml(int page, XmlWriter writer) { }
+		}
+
+		static IncentiveCollection CreatePool(IncentiveStyles style, params Incentive[] incentives) {
+			IncentiveCollection pool = new IncentiveCollection();
+			pool.Style = style;
+			pool.Email = new IncentiveEmail();
+			pool.Email.From = new MailAddress("study@nassess.example");
+			pool.Email.Subject = "Thank you";
+			pool.Email.Body = "Dear {0}, your gift code is {1}.";
+			foreach (Incentive incentive in incentives) pool.Incentives.Add(incentive);
+			return pool;
+		}
+
+		/// <summary>Tracks a participant through the first event of a study that rewards it from the pool, and saves it all.</summary>
+		EventTracker CompleteFirstEvent(IncentiveCollection pool) {
+			Study s = FollowUpTestHelper.CreateConfiguration();
+			s.Events[0].ParticipatingIncentives = pool;
+			s.IncentivePools["reward"] = pool;
+			Evaluation eval = new Evaluation();
+			eval.Responses["qualifies"] = "y";
+			eval.Responses["email"] = "participant@mail.example";
+			eval.EndDate = DateTime.Now - s.Events[0].WaitTime - TimeSpan.FromHours(1);
+			EventTracker tracker = s.Track(eval).ActiveEvent;
+			Evaluation answers = tracker.Start();
+			answers.HtmlEngine = new OnePage();
+			answers.IsCompleted = true;
+			mgr.Save(pool);
+			mgr.Save(s);
+			return tracker;
+		}
+
+		[TestMethod]
+		public void DigitalIncentiveSentOnceTest() {
+			string code = "GIFT-" + Guid.NewGuid().ToString("N");
+			AmazonIncentive gift = new AmazonIncentive();
+			gift.Code = code;
+			EventTracker tracker = CompleteFirstEvent(CreatePool(IncentiveStyles.Guaranteed, gift));
+			Assert.AreSame(gift, tracker.SendParticipationIncentiveIfAppropriate(mgr));
+			Assert.IsNull(tracker.SendParticipationIncentiveIfAppropriate(mgr), "A second incentive was sent.");
+			DbMgr.EndSession();
+			Assert.AreEqual(tracker.Id, DbMgr.Get<Incentive>(gift.Id).EventTracker.Id);
+			string log = Environment.GetEnvironmentVariable("NASSESS_SMTP_LOG");
+			string mail = "";
+			for (int i = 0; i < 50 && !mail.Contains(code); i++, Thread.Sleep(100)) {
+				using (StreamReader reader = new StreamReader(new FileStream(log, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
+					mail = reader.ReadToEnd();
+			}
+			Assert.AreEqual(1, mail.Split(new string[] { code }, StringSplitOptions.None).Length - 1, "The code should arrive once.");
+			StringAssert.Contains(mail, "To: participant@mail.example");
+		}
+
+		[TestMethod]
+		public void LotteryPoolTest() {
+			IncentiveCollection pool = CreatePool(IncentiveStyles.Lottery);
+			EventTracker tracker = CompleteFirstEvent(pool);
+			Assert.IsNull(tracker.SendParticipationIncentiveIfAppropriate(mgr));
+			Assert.AreEqual(0, tracker.Incentives.Count);
+			DbMgr.EndSession();
+			Assert.AreEqual(pool.Id, DbMgr.Get<EventTracker>(tracker.Id).LotteryPool.Id);
+		}
+
+		[TestMethod]
+		public void StockIncentiveShippingAddressTest() {
+			StockIncentive mug = new StockIncentive();
+			IncentiveCollection pool = CreatePool(IncentiveStyles.Guaranteed, mug);
+			EventTracker tracker = CompleteFirstEvent(pool);
+			Assert.AreSame(mug, tracker.AssignStockIncentive("1 Main St, Springfield", pool, mgr));
+			Assert.IsTrue(tracker.Incentives.Contains(mug));
+			DbMgr.EndSession();
+			Assert.AreEqual("1 Main St, Springfield", DbMgr.Get<StockIncentive>(mug.Id).ShippingAddress);
+		}
+
+		[TestMethod]
+		public void EmptyPoolTest() {
+			IncentiveCollection pool = CreatePool(IncentiveStyles.Guaranteed);
+			EventTracker tracker = CompleteFirstEvent(pool);
+			Assert.ThrowsException<InvalidOperationException>(() => tracker.SendDigitalIncentive(pool, mgr));
+		}
+	}
+}
