@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Net.Mail;
 using Microsoft.VisualStudio.TestTools.UnitTesting;
 using MyNHibernateContrib;
@@ -7,6 +8,7 @@ using NAssess;
 using NAssess.Evaluating;
 using NAssess.FollowUp;
 using NAssess.Reporting;
+using NHibernate.Tool.hbm2ddl;
 
 namespace TestNAssess {
 	/// <summary>What every test class shares: the manager over the database, and a fresh database for each test.</summary>
@@ -17,9 +19,21 @@ namespace TestNAssess {
 
 		public TestContext TestContext { get; set; }
 
+		/// <summary>A fresh database file in the test's deployment directory, with the tables of the mappings.</summary>
 		[TestInitialize]
 		public void InitializeDatabase() {
 			mgr = new TestManager();
+			string file = Path.Combine(TestContext.DeploymentDirectory, "NAssessTest.db");
+			DbMgr.Configuration.SetProperty(NHibernate.Cfg.Environment.ConnectionString, "Data Source=" + file);
+			File.Delete(file);
+			new SchemaExport(DbMgr.Configuration).Create(false, true);
+		}
+
+		/// <summary>Ends the test's session, flushing nothing of a test that failed.</summary>
+		[TestCleanup]
+		public void EndSession() {
+			if (TestContext.CurrentTestOutcome != UnitTestOutcome.Passed) DbMgr.Session.Clear();
+			DbMgr.EndSession();
 		}
 
 		protected static T GetOnlyItem<T>(IEnumerable<T> collection) {
@@ -58,11 +72,15 @@ namespace TestNAssess {
 			}
 
 			public Incentive FindUnassignedIncentive(IncentiveCollection incentivePool) {
-				throw new NotImplementedException();
+				foreach (Incentive incentive in DbMgr.GetList<Incentive>()) {
+					if (incentivePool.Equals(incentive.Pool) && incentive.EventTracker == null) return incentive;
+				}
+				return null;
 			}
 
+			/// <summary>The address the participant gave as the "email" response of the tracked evaluation.</summary>
 			public MailAddress GetMailAddressFor(EventTracker eventTracker) {
-				throw new NotImplementedException();
+				return new MailAddress((string)eventTracker.EvaluationTracker.Evaluation.Responses["email"]);
 			}
 		}
 	}
