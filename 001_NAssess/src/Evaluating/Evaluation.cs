@@ -193,7 +193,7 @@ namespace NAssess.Evaluating {
 				int pages = PagesCount;
 				int questionsCompleted = 0;
 				float percentageCompleted = 1;
-				for (int p = 1; p < pages; p++) {
+				for (int p = 1; p <= pages; p++) {
 					int totalQuestionsOnPage;
 					float pageCompletion = PageCompletion(p, out totalQuestionsOnPage);
 					percentageCompleted = (percentageCompleted * questionsCompleted + pageCompletion * totalQuestionsOnPage) / (questionsCompleted + totalQuestionsOnPage);

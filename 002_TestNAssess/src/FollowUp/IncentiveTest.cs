@@ -11,13 +11,6 @@ using NAssess.FollowUp;
 namespace TestNAssess.FollowUp {
 	[TestClass]
 	public class IncentiveTest : TestBase {
-		/// <summary>A one-page rendering, so that a completed evaluation counts as wholly answered.</summary>
-		class OnePage : HtmlRenderingEngine {
-			public override Evaluation Evaluation { get; set; }
-			public override int PagesCount { get { return 1; } }
-			public override void ToHtml(int page, XmlWriter writer) { }
-		}
-
 		static IncentiveCollection CreatePool(IncentiveStyles style, params Incentive[] incentives) {
 			IncentiveCollection pool = new IncentiveCollection();
 			pool.Style = style;
@@ -33,6 +26,9 @@ namespace TestNAssess.FollowUp {
 		EventTracker CompleteFirstEvent(IncentiveCollection pool) {
 			Study s = FollowUpTestHelper.CreateConfiguration();
 			s.Events[0].ParticipatingIncentives = pool;
+			XmlDocument codebook = new XmlDocument();
+			codebook.LoadXml(NerdBank.Tools.EmbeddedResources.LoadFileFromAssemblyWithNamespace("/Evaluating/testddi.xml", DefaultNamespace));
+			s.Events[0].Questionnaire.Codebook = new Ddi(codebook);
 			s.IncentivePools["reward"] = pool;
 			Evaluation eval = new Evaluation();
 			eval.Responses["qualifies"] = "y";
@@ -40,7 +36,6 @@ namespace TestNAssess.FollowUp {
 			eval.EndDate = DateTime.Now - s.Events[0].WaitTime - TimeSpan.FromHours(1);
 			EventTracker tracker = s.Track(eval).ActiveEvent;
 			Evaluation answers = tracker.Start();
-			answers.HtmlEngine = new OnePage();
 			answers.IsCompleted = true;
 			mgr.Save(pool);
 			mgr.Save(s);
