@@ -139,6 +139,13 @@ namespace TestNAssess.Evaluating
 		}
 	
 		[TestMethod()]
+		public void AmountCompletedCountsLastPageTest()
+		{
+			e.Responses["comments"] = "only the last page is answered";
+			Assert.IsTrue( e.AmountCompleted > 0 );
+		}
+
+		[TestMethod()]
 		public void GetPageHeadings()
 		{
 			string[] expected = { "Section A", "Section B", "Section C" };
