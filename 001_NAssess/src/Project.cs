@@ -1,6 +1,10 @@
 using System;
 using System.Web;
 using System.Collections.Generic;
+using System.IO;
+using System.Xml;
+using System.Xml.Xsl;
+using NerdBank.Tools;
 
 namespace NAssess {
     /// <summary>
@@ -44,6 +48,20 @@ namespace NAssess {
 			} else {
 				ctx.Cache.Remove(key);
 			}
+		}
+
+		/// <summary>The compiled embedded stylesheet at <paramref name="path"/>, cached where a cache is available.</summary>
+		internal static XslCompiledTransform GetEmbeddedXslt(string path) {
+			string cacheName = "Xslt: " + path;
+			XslCompiledTransform xslt = GetFromCacheIfAvailable<XslCompiledTransform>(cacheName);
+			if (xslt == null) {
+				xslt = new XslCompiledTransform();
+				using (Stream stylesheetStream = EmbeddedResources.GetFileStreamFromAssembly(path, DefaultNamespace)) {
+					xslt.Load(new XmlTextReader(stylesheetStream), XsltSettings.Default, new ProjectXmlResolver(DefaultNamespace));
+				}
+				SaveInCacheIfAvailable(cacheName, xslt);
+			}
+			return xslt;
 		}
 
 		internal static string GetMimeType(string fileName) {

@@ -13,10 +13,8 @@ namespace NAssess.Engines.Evaluation {
 	/// </summary>
 	public class StandardHtml : NAssess.Evaluating.HtmlRenderingEngine {
 		private const string XsltStartPoint = "/Engines/Evaluation/xslt/main.xslt";
-		private const string XsltCacheName = "Xslt: " + XsltStartPoint;
 
 		private NAssess.Evaluating.Evaluation evaluation;
-		private XslCompiledTransform xslt;
 		private bool groupSelectOneOptionsOnLeft = true;
 		private int groupSelectOneOptionFrequency = 4;
 		private bool includeClientValidation = true;
@@ -42,22 +40,6 @@ namespace NAssess.Engines.Evaluation {
 		public bool IncludeClientValidation {
 			get { return includeClientValidation; }
 			set { includeClientValidation = value; }
-		}
-
-		protected XslCompiledTransform Xslt {
-			get {
-				if (xslt == null) {
-					xslt = Project.GetFromCacheIfAvailable<XslCompiledTransform>(XsltCacheName);
-					if (xslt == null) {
-						xslt = new XslCompiledTransform(false);
-						using (Stream stylesheetStream = EmbeddedResources.GetFileStreamFromAssembly(XsltStartPoint, "NAssess")) {
-							xslt.Load(new XmlTextReader(stylesheetStream));
-						}
-						Project.SaveInCacheIfAvailable(XsltCacheName, xslt);
-					}
-				}
-				return xslt;
-			}
 		}
 
 		/// <summary>The IDs of the codebook's section groups, one a page, as its display group lists them.</summary>
@@ -92,7 +74,7 @@ namespace NAssess.Engines.Evaluation {
 
 			OnRendering(null);
 			try {
-				Xslt.Transform(codebook.XPath, XsltArguments, writer);
+				Project.GetEmbeddedXslt(XsltStartPoint).Transform(codebook.XPath, XsltArguments, writer);
 			} finally {
 				OnRendered(null);
 			}

@@ -14,7 +14,6 @@ namespace NAssess.Engines.Reporting {
 	/// </summary>
 	public class StandardHtml : HtmlReportRenderingEngine {
 		private const string XsltStartPoint = "/Engines/Reporting/xslt/main.xslt";
-		private const string XsltCacheName = "Xslt: " + XsltStartPoint;
 		private const string ImagesPath = "/Engines/Reporting/graphs/";
 
 		private Report report;
@@ -106,22 +105,10 @@ namespace NAssess.Engines.Reporting {
 			try {
 				XmlTextReader templateReader = new XmlTextReader(new StringReader(Report.Assessment.Template.XmlString));
 				templateReader.XmlResolver = null;
-				GetXslt().Transform(templateReader, XsltArguments, writer);
+				Project.GetEmbeddedXslt(XsltStartPoint).Transform(templateReader, XsltArguments, writer);
 			} finally {
 				OnRendered(null);
 			}
-		}
-
-		private static XslCompiledTransform GetXslt() {
-			XslCompiledTransform xslt = Project.GetFromCacheIfAvailable<XslCompiledTransform>(XsltCacheName);
-			if (xslt == null) {
-				xslt = new XslCompiledTransform();
-				using (Stream stylesheetStream = EmbeddedResources.GetFileStreamFromAssembly(XsltStartPoint, Project.DefaultNamespace)) {
-					xslt.Load(new XmlTextReader(stylesheetStream), XsltSettings.Default, new ProjectXmlResolver(Project.DefaultNamespace));
-				}
-				Project.SaveInCacheIfAvailable(XsltCacheName, xslt);
-			}
-			return xslt;
 		}
 
 		/// <summary>Serves an image embedded in NAssess beside the graphs.</summary>
