@@ -51,6 +51,36 @@ namespace TestNAssess.Evaluating
             Assert.AreEqual<Ddi>(ddi, questionnaire.Codebook, "NAssess.Evaluating.Questionnaire.Codebook was not set correctly.");
         }
 
+        [TestMethod()]
+        [ExpectedException(typeof(ArgumentException))]
+        public void InvalidCodebookTest()
+        {
+            XmlDocument ddiXmlDoc = new XmlDocument();
+            ddiXmlDoc.LoadXml("<codeBook xmlns='http://www.icpsr.umich.edu/DDI'><dataDscr><var ID='V1'><labl>No name</labl></var></dataDscr></codeBook>");
+            new Ddi(ddiXmlDoc);
+        }
+
+        /// <summary>A codebook shaped as an SPSS converter writes it: variables only, no groups.</summary>
+        [TestMethod()]
+        public void PrepareDdiConvertedFromSpssTest()
+        {
+            string yesNo = "<catgry><catValu>1</catValu><labl>No</labl></catgry><catgry><catValu>2</catValu><labl>Yes</labl></catgry><varFormat type='numeric'/>";
+            XmlDocument ddiXmlDoc = new XmlDocument();
+            ddiXmlDoc.LoadXml("<codeBook xmlns='http://www.icpsr.umich.edu/DDI'><dataDscr>" +
+                "<var ID='V1' name='v1' intrvl='contin'><labl>Cheerful</labl>" + yesNo + "</var>" +
+                "<var ID='V2' name='v2' intrvl='contin'><labl>Calm</labl>" + yesNo + "</var>" +
+                "<var ID='V3' name='Name'><labl>Your name</labl><varFormat type='character'/></var></dataDscr></codeBook>");
+            Ddi.PrepareDdiConvertedFromSpss(ddiXmlDoc, null);
+
+            Questionnaire questionnaire = new Questionnaire();
+            questionnaire.Codebook = new Ddi(ddiXmlDoc);
+            Evaluation evaluation = questionnaire.StartEvaluation();
+            evaluation.Responses["v2"] = 2;
+            evaluation.Responses["Name"] = "Ann";
+            Assert.AreEqual(1, evaluation.PagesCount);
+            Assert.AreEqual(1f, evaluation.PageCompletion(1), 0.5f);
+        }
+
         /// <summary>
         /// Ensures that the default codebook DDI is used when the specified 
         /// codebook DDI is null.
