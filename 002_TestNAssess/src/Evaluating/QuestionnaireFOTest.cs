@@ -36,6 +36,26 @@ namespace TestNAssess.Evaluating
                 StringAssert.Contains(fo.InnerText, text);
         }
 
+        /// <summary>Section B's weight question moved into a group within its group.</summary>
+        [TestMethod()]
+        public void ToFONestedGroupTest()
+        {
+            Questionnaire questionnaire = getQuestionnaire();
+            XmlDocument ddi = questionnaire.Codebook.Xml;
+            XmlNamespaceManager nsmgr = new XmlNamespaceManager(ddi.NameTable);
+            nsmgr.AddNamespace("ddi", Ddi.DdiUri);
+            XmlElement body = (XmlElement)ddi.SelectSingleNode("//ddi:varGrp[@ID='body']", nsmgr);
+            XmlElement weight = (XmlElement)body.ParentNode.InsertAfter(body.CloneNode(false), body);
+            weight.SetAttribute("ID", "weight");
+            weight.SetAttribute("var", "Vweight");
+            body.SetAttribute("var", "Vage");
+            body.SetAttribute("varGrp", "weight");
+            questionnaire.Codebook = new Ddi(ddi);
+            XmlDocument fo = new XmlDocument();
+            fo.Load(questionnaire.ToFO());
+            StringAssert.Contains(fo.InnerText, "Your weight in kg");
+        }
+
         [TestMethod()]
         [ExpectedException(typeof(ArgumentException))]
         public void ToFOUnwritableStreamTest()

@@ -45,14 +45,20 @@
 			<xsl:value-of select="ddi:labl"/>
 		</fo:block>
 		<xsl:for-each select="str:tokenize(@varGrp)">
-			<xsl:for-each select="$varGrps[@ID = current()]">
-				<xsl:if test="ddi:labl">
-					<fo:block font-weight="bold" space-before="8pt"><xsl:value-of select="ddi:labl"/></fo:block>
-				</xsl:if>
-				<xsl:for-each select="str:tokenize(@var)">
-					<xsl:apply-templates select="$vars[@ID = current()]"/>
-				</xsl:for-each>
-			</xsl:for-each>
+			<xsl:apply-templates select="$varGrps[@ID = current()]" mode="group"/>
+		</xsl:for-each>
+	</xsl:template>
+
+	<!-- A group's label, its questions, then the groups within it. -->
+	<xsl:template match="ddi:varGrp" mode="group">
+		<xsl:if test="ddi:labl">
+			<fo:block font-weight="bold" space-before="8pt"><xsl:value-of select="ddi:labl"/></fo:block>
+		</xsl:if>
+		<xsl:for-each select="str:tokenize(@var)">
+			<xsl:apply-templates select="$vars[@ID = current()]"/>
+		</xsl:for-each>
+		<xsl:for-each select="str:tokenize(@varGrp)">
+			<xsl:apply-templates select="$varGrps[@ID = current()]" mode="group"/>
 		</xsl:for-each>
 	</xsl:template>
 
