@@ -14,6 +14,7 @@
 			Report report = Sample.Assessment.ProduceReport();
 			foreach (Evaluation evaluation in Area.Manager.GetDataSetEvaluations(report.Questionnaire.Id)) {
 				if (!evaluation.IsCompleted) continue;
+				if (report.Participants.Count == report.Assessment.MaxParticipants) break; // more are refused
 				object name = evaluation.Responses["Name"];
 				report.Participants.Add(name != null ? name.ToString() : "Participant " + evaluation.Id,
 					MetaData.Demographics.GenderType.Unspecified).Evaluations.Attach(evaluation);

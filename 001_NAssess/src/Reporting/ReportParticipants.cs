@@ -36,6 +36,8 @@ namespace NAssess.Reporting {
 		/// <summary>Adds a participant, whose evaluations are then attached through <see cref="ReportParticipant.Evaluations"/>.</summary>
 		public ReportParticipant Add(string name, GenderType gender) {
 			if (name == null) throw new ArgumentNullException("name");
+			if (participants.Count + 1 > report.Assessment.MaxParticipants)
+				throw new InvalidOperationException("The assessment allows at most " + report.Assessment.MaxParticipants + " participants.");
 			ReportParticipant participant = new ReportParticipant(this, name, gender);
 			participant.Changed += delegate { OnChanged(); };
 			participants.Add(participant);

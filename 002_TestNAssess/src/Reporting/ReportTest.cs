@@ -73,6 +73,12 @@ namespace TestNAssess.Reporting {
 		}
 
 		[TestMethod]
+		[ExpectedException(typeof(InvalidOperationException))]
+		public void TooManyParticipantsTest() {
+			report.Participants.Add("Cy", GenderType.Male);
+		}
+
+		[TestMethod]
 		[ExpectedException(typeof(ArgumentOutOfRangeException))]
 		public void PageOutOfRangeTest() {
 			report.ToHtml(3);
