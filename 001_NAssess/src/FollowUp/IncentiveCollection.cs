@@ -63,8 +63,14 @@ namespace NAssess.FollowUp {
 			}
 		}
 
+		/// <summary>The number of the pool's incentives that no event tracker holds yet.</summary>
 		public virtual int Count {
-			get { return Incentives.Count; }
+			get {
+				int count = 0;
+				foreach (Incentive incentive in Incentives)
+					if (incentive.EventTracker == null) count++;
+				return count;
+			}
 		}
 
 		public virtual bool Contains(Incentive incentive) {

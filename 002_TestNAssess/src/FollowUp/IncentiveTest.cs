@@ -30,16 +30,20 @@ namespace TestNAssess.FollowUp {
 			codebook.LoadXml(NerdBank.Tools.EmbeddedResources.LoadFileFromAssemblyWithNamespace("/Evaluating/testddi.xml", DefaultNamespace));
 			s.Events[0].Questionnaire.Codebook = new Ddi(codebook);
 			s.IncentivePools["reward"] = pool;
-			Evaluation eval = new Evaluation();
-			eval.Responses["qualifies"] = "y";
-			eval.Responses["email"] = "participant@mail.example";
-			eval.EndDate = DateTime.Now - s.Events[0].WaitTime - TimeSpan.FromHours(1);
-			EventTracker tracker = s.Track(eval).ActiveEvent;
+			EventTracker tracker = TrackParticipant(s);
 			Evaluation answers = tracker.Start();
 			answers.IsCompleted = true;
 			mgr.Save(pool);
 			mgr.Save(s);
 			return tracker;
+		}
+
+		static EventTracker TrackParticipant(Study s) {
+			Evaluation eval = new Evaluation();
+			eval.Responses["qualifies"] = "y";
+			eval.Responses["email"] = "participant@mail.example";
+			eval.EndDate = DateTime.Now - s.Events[0].WaitTime - TimeSpan.FromHours(1);
+			return s.Track(eval).ActiveEvent;
 		}
 
 		[TestMethod]
@@ -60,6 +64,17 @@ namespace TestNAssess.FollowUp {
 			}
 			Assert.AreEqual(1, mail.Split(new string[] { code }, StringSplitOptions.None).Length - 1, "The code should arrive once.");
 			StringAssert.Contains(mail, "To: participant@mail.example");
+		}
+
+		[TestMethod]
+		public void OnlyWhileIncentivesLastTest() {
+			AmazonIncentive gift = new AmazonIncentive();
+			gift.Code = "LAST-" + Guid.NewGuid().ToString("N");
+			EventTracker tracker = CompleteFirstEvent(CreatePool(IncentiveStyles.Guaranteed, gift));
+			tracker.StudyEvent.OnlyWhileIncentivesLast = true;
+			EventTracker next = TrackParticipant(tracker.Study);
+			tracker.SendParticipationIncentiveIfAppropriate(mgr);
+			Assert.ThrowsException<InvalidOperationException>(() => next.Start(), "The event should close once its pool is used up.");
 		}
 
 		[TestMethod]
