@@ -306,7 +306,7 @@ namespace NAssess.Evaluating {
 				if (followUpsSet == null) followUpsSet = new ListSet();
 				return followUpsSet;
 			}
-			set { followUpsSet = value; }
+			set { followUpsSet = value; followUps = null; }
 		}
 
 		public virtual ITwoWayCollection<EvaluationTracker, Evaluation> FollowUps {

@@ -415,6 +415,26 @@ namespace TestNAssess.Evaluating
 			Assert.AreEqual( config2.Id, GetOnlyItem( evaluation.FollowUps ).Study.Id );
 		}
 
+		/// <summary>The evaluation is saved after its first follow-ups: NHibernate then replaces its set.</summary>
+		[TestMethod]
+		public void RegisterForFollowUpsExclusiveAfterSaveTest()
+		{
+			mgr.Save( FollowUp.FollowUpTestHelper.CreateConfiguration() );
+			Evaluation evaluation = new Evaluation();
+			evaluation.Responses["qualifies"] = "y";
+			evaluation.IsCompleted = true;
+			evaluation.RegisterForFollowUps( mgr );
+			mgr.Save( evaluation );
+			Study config2 = FollowUp.FollowUpTestHelper.CreateConfiguration();
+			config2.IsExclusive = true;
+			mgr.Save( config2 );
+			evaluation.RegisterForFollowUps( mgr );
+			DbMgr.EndSession();
+
+			EvaluationTracker saved = GetOnlyItem( DbMgr.GetList<EvaluationTracker>() );
+			Assert.AreEqual( config2.Id, saved.Study.Id, "The cleared tracker was left in the database." );
+		}
+
 		/// <summary>
 		///A test for Evaluation.RegisterForFollowUps()
 		///</summary>
