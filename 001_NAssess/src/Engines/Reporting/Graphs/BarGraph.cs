@@ -4,6 +4,7 @@ using System.IO;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.Drawing.Drawing2D;
+using System.Globalization;
 using System.Web.UI.WebControls;
 using System.Text.RegularExpressions;
 using NerdBank.Tools;
@@ -138,7 +139,7 @@ namespace NAssess.Engines.Reporting.Graphs {
 				return BarColors(monochromeMode)[3];
 			}
 			else {
-				return BarColors(monochromeMode)[index];
+				return BarColors(monochromeMode)[index % BarColors(monochromeMode).Length];
 			}
 		}
 
@@ -202,7 +203,7 @@ namespace NAssess.Engines.Reporting.Graphs {
 				case BarGraphStyle.Logarithmic:
 						float unit;
 						Rectangle contentArea = ContentArea;
-						unit = (contentArea.Height - 5) / 9;
+						unit = (contentArea.Height - 5) / 9f;
 
 						if (preCalcHeight > 3) {
 							return (int)((unit*3) + (preCalcHeight-3)*(unit*3));							
@@ -231,35 +232,34 @@ namespace NAssess.Engines.Reporting.Graphs {
 			BoxArea = boxArea;
 			
 			Bitmap graph = base.Render();
-			Graphics drawTool = Graphics.FromImage(graph);
+			using (Graphics drawTool = Graphics.FromImage(graph)) {
 
-			//defines rendering preferences
-			drawTool.InterpolationMode = InterpolationMode.HighQualityBicubic;
-			drawTool.CompositingMode = CompositingMode.SourceCopy;
-			drawTool.CompositingQuality = CompositingQuality.HighQuality;
-			drawTool.SmoothingMode = SmoothingMode.AntiAlias;
+				//defines rendering preferences
+				drawTool.InterpolationMode = InterpolationMode.HighQualityBicubic;
+				drawTool.CompositingMode = CompositingMode.SourceCopy;
+				drawTool.CompositingQuality = CompositingQuality.HighQuality;
+				drawTool.SmoothingMode = SmoothingMode.AntiAlias;
 		
-			//draws cut offs if available
-			drawCutOffs(drawTool);
+				//draws cut offs if available
+				drawCutOffs(drawTool);
 
-			//draws the numbered light blue reference lines
-			drawReferenceLines(drawTool);
+				//draws the numbered light blue reference lines
+				drawReferenceLines(drawTool);
 
-			//draws the bar
-			barIndex = 0;
-			int barLeft = ContentArea.Left + barSpacing;
-			foreach(Bar bar in Bars) {
-				if (float.IsNaN(bar.Value)) {
-					drawNoData(barLeft, BarColor(barIndex), transNumber, Color.Black, drawTool);
+				//draws the bar
+				barIndex = 0;
+				int barLeft = ContentArea.Left + barSpacing;
+				foreach(Bar bar in Bars) {
+					if (float.IsNaN(bar.Value)) {
+						drawNoData(barLeft, BarColor(barIndex), transNumber, Color.Black, drawTool);
+					}
+					else {
+						drawBar(barLeft, CalcHeight(bar.Value), BarColor(barIndex), transNumber, Color.Black, drawTool);
+					}
+					barLeft += barWidth + barSpacing * 2;
+					barIndex ++;
 				}
-				else {
-					drawBar(barLeft, CalcHeight(bar.Value), BarColor(barIndex), transNumber, Color.Black, drawTool);
-				}
-				barLeft += barWidth + barSpacing * 2;
-				barIndex ++;
 			}
-
-			drawTool.Dispose();
 			
 			return graph;
 		}
@@ -539,6 +539,9 @@ namespace NAssess.Engines.Reporting.Graphs {
 			if (scales == null) {
 				throw new ArgumentNullException("scales", Resources.AtLeastOneScaleRequired);
 			}
+			if (scales.Length == 0) {
+				throw new ArgumentException(Resources.AtLeastOneScaleRequired, "scales");
+			}
 			if (title == null) {
 				throw new ArgumentNullException("title");
 			}
@@ -558,6 +561,12 @@ namespace NAssess.Engines.Reporting.Graphs {
 				throw new ArgumentOutOfRangeException(
 					"height", height,
 					Resources.PositiveNumberRequired
+				);
+			}
+			if (width > MaxSize || height > MaxSize) {
+				throw new ArgumentOutOfRangeException(
+					width > MaxSize ? "width" : "height",
+					string.Format(Resources.SizeAboveMaximum, MaxSize)
 				);
 			}
 			#endregion
@@ -587,7 +596,7 @@ namespace NAssess.Engines.Reporting.Graphs {
 				barValue = Regex.Match(barString, @"\A(?<scale>[\.\d]+)").Groups["scale"];
 				barCutRed = Regex.Match(barString, @"r(?<red>[\.\d]+)").Groups["red"];
 				barCutGreen = Regex.Match(barString, @"g(?<green>[\.\d]+)").Groups["green"];
-				tempParsed = barValue.Success ? Convert.ToSingle(barValue.Value) : float.NaN;
+				tempParsed = barValue.Success ? Convert.ToSingle(barValue.Value, CultureInfo.InvariantCulture) : float.NaN;
 				if (tempParsed > graph.MaxYScale) {
 					throw new ArgumentOutOfRangeException(
 						"scales", tempParsed, Resources.ScaleAboveMaximum
@@ -595,10 +604,10 @@ namespace NAssess.Engines.Reporting.Graphs {
 				}
 				tempBar = new Bar(tempParsed);
 				if (barCutGreen.Success) {
-					tempBar.GreenCutoff = Convert.ToSingle(barCutGreen.Value);
+					tempBar.GreenCutoff = Convert.ToSingle(barCutGreen.Value, CultureInfo.InvariantCulture);
 				}
 				if (barCutRed.Success) {
-					tempBar.RedCutoff = Convert.ToSingle(barCutRed.Value);
+					tempBar.RedCutoff = Convert.ToSingle(barCutRed.Value, CultureInfo.InvariantCulture);
 				}
 				graph.Bars.Add(tempBar);
 			}

@@ -5,6 +5,7 @@ using System.Collections.ObjectModel;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.Drawing.Drawing2D;
+using System.Globalization;
 using System.IO;
 
 using NerdBank.Tools;
@@ -143,13 +144,15 @@ namespace NAssess.Engines.Reporting.Graphs
 		public override Bitmap Render()
 		{
 			Bitmap img = base.Render();
-			Graphics drawTool = Graphics.FromImage(img);
-			drawTool.SmoothingMode = SmoothingMode.AntiAlias;
+			using(Graphics drawTool = Graphics.FromImage(img))
+			{
+				drawTool.SmoothingMode = SmoothingMode.AntiAlias;
 
-			drawTool.DrawEllipse(Pens.Black, this.TargetArea);
-			this.HighlightDivisions(drawTool);
-			this.DrawConcentricCircles(drawTool);
-			this.PlotPoints(drawTool);
+				drawTool.DrawEllipse(Pens.Black, this.TargetArea);
+				this.HighlightDivisions(drawTool);
+				this.DrawConcentricCircles(drawTool);
+				this.PlotPoints(drawTool);
+			}
 
 			return img;
 		}
@@ -305,6 +308,8 @@ namespace NAssess.Engines.Reporting.Graphs
 				throw new ArgumentOutOfRangeException("width", width, Resources.NonNegativeValueRequired);
 			if(height < 0)
 				throw new ArgumentOutOfRangeException("height", height, Resources.NonNegativeValueRequired);
+			if(width > MaxSize || height > MaxSize)
+				throw new ArgumentOutOfRangeException(width > MaxSize ? "width" : "height", string.Format(Resources.SizeAboveMaximum, MaxSize));
 
 			MemoryStream stream = new MemoryStream(1024 * 5);
 			BullsEyeGraph graph = new BullsEyeGraph();
@@ -329,7 +334,7 @@ namespace NAssess.Engines.Reporting.Graphs
 					float[] points = new float[pointStrs.Length];
 					for(int i = 0; i < points.Length; i++)
 					{
-						points[i] = Convert.ToSingle(pointStrs[i]);
+						points[i] = Convert.ToSingle(pointStrs[i], CultureInfo.InvariantCulture);
 					}
 					Chain c = new Chain(points);
 					d.Chains.Add(c);

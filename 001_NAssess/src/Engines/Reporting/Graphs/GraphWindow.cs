@@ -17,6 +17,8 @@ namespace NAssess.Engines.Reporting.Graphs
 		public bool MonochromeMode;
 
 		public Size Size = new Size(250, 275);
+		/// <summary>The largest width or height, in pixels, that a graph's web request may ask for.</summary>
+		public const int MaxSize = 2000;
 		public int TitleSize = 15;
 		public int BorderWidth = 2;
 		

@@ -40,15 +40,15 @@ namespace NAssess.Engines.Reporting.Graphs {
 
 			int labelCount=0;
 			foreach(string label in Labels)
-				if(label.Substring(0,1)!="-")labelCount++;
+				if(!label.StartsWith("-"))labelCount++;
 			
-			int iBoxHeight=ContentArea.Height / labelCount;
+			int iBoxHeight=ContentArea.Height / Math.Max(labelCount,1);
 			int iLegendSq=10;
 			int iTop=ContentArea.Top;
 			int barIndex=0;
 
 			foreach(string label in Labels) {
-				if(label.Substring(0,1)=="-") {//Divider line
+				if(label.StartsWith("-")) {//Divider line
 					drawTool.DrawLine(Pens.Black,ContentArea.Left,iTop,ContentArea.Right,iTop);
 				} else {
 					SolidBrush bmpBrush=new SolidBrush(BarGraph.BarColor(barIndex,labelCount,this.MonochromeMode));
@@ -80,6 +80,8 @@ namespace NAssess.Engines.Reporting.Graphs {
 			fmt.Alignment=StringAlignment.Near;
 			fmt.LineAlignment=StringAlignment.Center;
 			drawTool.DrawString(Label,drawFont,Brushes.Black,rectArea,fmt);
+			drawFont.Dispose();
+			fmt.Dispose();
 		}
 
 		/// <summary>

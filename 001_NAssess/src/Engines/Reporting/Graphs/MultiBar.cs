@@ -6,6 +6,7 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Drawing;
 using System.Drawing.Imaging;
+using System.Globalization;
 
 using ZedGraph;
 
@@ -71,11 +72,11 @@ namespace NAssess.Engines.Reporting.Graphs
 
 		// attempt at making the backgroundPos array readonly to the outside world
 		// this is based on the BackgroundColors property
-		public static Color[] BackgroundPos
+		public static IList<float> BackgroundPos
 		{
 			get
 			{
-				return MultiBar.BackgroundPos;
+				return new ReadOnlyCollection<float>(backgroundPos);
 			}
 		}
 
@@ -297,6 +298,11 @@ namespace NAssess.Engines.Reporting.Graphs
 				throw new ArgumentOutOfRangeException("height", height, Resources.NonNegativeValueRequired);
 			}
 
+			if (myWidth > GraphWindow.MaxSize || myHeight > GraphWindow.MaxSize)
+			{
+				throw new ArgumentOutOfRangeException(myWidth > GraphWindow.MaxSize ? "width" : "height", string.Format(Resources.SizeAboveMaximum, GraphWindow.MaxSize));
+			}
+
 			// get an instance of the outputstream
 			MemoryStream stream = new MemoryStream(5120);
 
@@ -395,7 +401,7 @@ namespace NAssess.Engines.Reporting.Graphs
 			for (int i = 0; i < tempData.Length; i++)
 			{
 				// height of bar must be scaled to proper area under grade markers
-				tempData[i] = MultiBar.CalcHeight(double.Parse(scores[i]), Max);
+				tempData[i] = MultiBar.CalcHeight(double.Parse(scores[i], CultureInfo.InvariantCulture), Max);
 			}
 
 			// set color for player

@@ -174,6 +174,15 @@ namespace NAssess.Engines.Reporting.Graphs {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to The width and height of a graph may be at most {0} pixels..
+        /// </summary>
+        internal static string SizeAboveMaximum {
+            get {
+                return ResourceManager.GetString("SizeAboveMaximum", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to This style is not supported for this property..
         /// </summary>
         internal static string StyleNotSupported {
