@@ -67,6 +67,9 @@ namespace NAssess.Evaluating
 				this.xmlString=value;
 				this.xml=null;
 				this.xpath=null;
+				this.namespaceManager=null;
+				this.VariableCache=null;
+				this.VariableTypeCache.Clear();
 			}
 		}
 
@@ -154,8 +157,11 @@ namespace NAssess.Evaluating
 			//Extract embedded schema files from the assembly into local memory
 			//Read the DDI document in
 			XmlReaderSettings settings=new XmlReaderSettings();
-			settings.Schemas.Add(Ddi.DdiUri,new XmlTextReader(EmbeddedResources.GetFileStreamFromAssembly("/schema/ddi2.xsd", "NAssess")));
-			settings.Schemas.Add("http://schemas.example/conditional",new XmlTextReader(EmbeddedResources.GetFileStreamFromAssembly("/schema/conditional.xsd", "NAssess")));
+			using (XmlReader ddiSchema=new XmlTextReader(EmbeddedResources.GetFileStreamFromAssembly("/schema/ddi2.xsd", "NAssess")))
+			using (XmlReader conditionalSchema=new XmlTextReader(EmbeddedResources.GetFileStreamFromAssembly("/schema/conditional.xsd", "NAssess"))) {
+				settings.Schemas.Add(Ddi.DdiUri,ddiSchema);
+				settings.Schemas.Add("http://schemas.example/conditional",conditionalSchema);
+			}
 			settings.ValidationType=ValidationType.Schema;
 			settings.ValidationEventHandler+=new ValidationEventHandler(ddiReader_ValidationEventHandler);
 			using (XmlReader ddiReader=XmlReader.Create(new StringReader(ddi.OuterXml),settings)) {
@@ -215,11 +221,11 @@ namespace NAssess.Evaluating
 			if (displayNode.Attributes["varGrp"]==null) {
 				throw new ArgumentException(Resources.DisplayVarGrpRequiresVarGrpAttribute);
 			}
-			string[] sectionVarGrpIds = displayNode.Attributes["varGrp"].Value.Trim().Split(' ');
+			string[] sectionVarGrpIds = StringUtilities.Tokenize(displayNode.Attributes["varGrp"].Value);
 			XmlNode node;
 			foreach (string sectionVarGrpId in sectionVarGrpIds) {
 				node = ddi.SelectSingleNode("/ddi:codeBook/ddi:dataDscr/ddi:varGrp[@ID='" + sectionVarGrpId + "']", nsmgr);
-				if (node.Attributes["type"].Value != "section") {
+				if (node == null || node.Attributes["type"].Value != "section") {
 					throw new System.ArgumentException(string.Format(Resources.DdiValidationNonSectionDisplayVarGrp, sectionVarGrpId));
 				}
 			}
@@ -427,7 +433,7 @@ namespace NAssess.Evaluating
 			Dictionary<string,XmlElement> varsGrouped=new Dictionary<string,XmlElement>(ddi.SelectSingleNode("/ddi:codeBook/ddi:dataDscr",nsmgr).ChildNodes.Count);
 			foreach (XmlElement nVarGrp in ddi.SelectNodes("/ddi:codeBook/ddi:dataDscr/ddi:varGrp[@var]",nsmgr)) {
 				foreach(string varId in StringUtilities.Tokenize(nVarGrp.GetAttribute("var"))) {
-					varsGrouped.Add(varId,nVarGrp);
+					varsGrouped[varId]=nVarGrp;
 				}
 			}
 
@@ -448,6 +454,12 @@ namespace NAssess.Evaluating
 						varLumpList.Length=0;
 					}
 				}
+			}
+
+			//Don't forget to write out the var grp for any ungrouped variables at the end of the list
+			if (varLumpList.Length != 0) {
+				varLumpList.Length--;
+				DefineDissimilarVarGrp(ddi,nsmgr,varLumpList.ToString(),null,++groupSuffix);
 			}
 
 			return groupSuffix;
@@ -569,7 +581,9 @@ namespace NAssess.Evaluating
 				foreach (XmlElement nCatValu in nVar.SelectNodes("ddi:catgry/ddi:catValu",nsmgr)) {
 					maxLength=Math.Max(maxLength,nCatValu.InnerText.Trim().Length);
 				}
-				SetLocationWidthOfVar(nVar,nsmgr,maxLength);
+				if (maxLength > 0) {
+					SetLocationWidthOfVar(nVar,nsmgr,maxLength);
+				}
 			}
 		}
 
@@ -967,7 +981,7 @@ namespace NAssess.Evaluating
 		/// <summary>Creates and returns a new DataTable with variables and scales for columns, inheriting their max lengths and naming as appropriate from the DDI.</summary>
 		/// <returns>A freshly generated DataTable object.</returns>
 		public DataTable BuildDataTable(bool includeScales) {
-			DataTable table=new DataTable(this.XPath.CreateNavigator().GetAttribute("ID",Ddi.DdiUri));
+			DataTable table=new DataTable(this.SelectSingleNode("/ddi:codeBook").GetAttribute("ID",string.Empty));
 			table.Locale=CultureInfo.InvariantCulture;
 			foreach(XPathNavigator variable in this.FindAllVariables()) {
 				table.Columns.Add(ConstructDataColumnFromDdiVariable(variable));

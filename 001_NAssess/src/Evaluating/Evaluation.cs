@@ -502,7 +502,7 @@ namespace NAssess.Evaluating {
 				foreach (Enumerator.Scale scale in this) {
 					XmlAttribute attr = doc.CreateAttribute(scale.Name);
 					if (!float.IsNaN(scale.Value)) {
-						attr.Value = scale.Value.ToString();
+						attr.Value = scale.Value.ToString(CultureInfo.InvariantCulture);
 						element.Attributes.Append(attr);
 					}
 				}

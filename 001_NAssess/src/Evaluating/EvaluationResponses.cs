@@ -121,6 +121,12 @@ namespace NAssess.Evaluating {
 			XmlDocument doc = docSource ?? new XmlDocument();
 			XmlNode node = doc.CreateElement("responses");
 
+			if (Codebook == null) {
+				foreach (KeyValuePair<string, object> response in this)
+					node.Attributes.Append(doc.CreateAttribute(response.Key)).Value = response.Value.ToString();
+				return node;
+			}
+
 			XPathNodeIterator evaluationVariables = Codebook.Select("/ddi:codeBook/ddi:dataDscr/ddi:var[@name]");
 			while (evaluationVariables.MoveNext()) {
 				XPathNavigator currentVariable = evaluationVariables.Current;
@@ -187,7 +193,7 @@ namespace NAssess.Evaluating {
 					List<string> recognizedNames = new List<string>(incomingVars.Length);
 					foreach (string varName in incomingVars) {
 						try {
-							this[varName] = Codebook.PrepareDataValue(varName, request.Form[varName]);
+							this[varName] = Codebook != null ? Codebook.PrepareDataValue(varName, request.Form[varName]) : request.Form[varName];
 							recognizedNames.Add(varName);
 						} catch (ArgumentOutOfRangeException) {
 							unrecognizedNames.Add(varName);

@@ -16,7 +16,7 @@ namespace NAssess.Persistence {
 		public bool IsMutable => false;
 
 		public new bool Equals(object x, object y) {
-			return ReferenceEquals(x, y) || x != null && y != null && Equals(xml.GetValue(x), xml.GetValue(y));
+			return ReferenceEquals(x, y) || x != null && y != null && object.Equals(xml.GetValue(x), xml.GetValue(y));
 		}
 
 		public int GetHashCode(object x) {

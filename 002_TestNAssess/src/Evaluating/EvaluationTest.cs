@@ -42,6 +42,7 @@ namespace TestNAssess.Evaluating
 			Assert.IsNull( target.Questionnaire );
 			target.Responses["v1"] = 3;
 			Assert.AreEqual<int>( 3, Convert.ToInt32( target.Responses["v1"] ) );
+			Assert.AreEqual( "3", target.Responses.ToXml( null ).Attributes["v1"].Value );
 		} 
 
 		/// <summary>
@@ -172,6 +173,20 @@ namespace TestNAssess.Evaluating
 			e.Responses["v3"] = 5;
 			e.Responses["v4"] = 5;
 			Assert.AreEqual<float>( 3, Convert.ToSingle( e.Scales["happy1"] ) );
+		}
+
+		[TestMethod()]
+		public void ScalesToXmlInvariantCultureTest()
+		{
+			CultureInfo culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+			System.Threading.Thread.CurrentThread.CurrentCulture = CultureInfo.GetCultureInfo( "de-DE" );
+			try {
+				e.Responses["v1"] = 1;
+				e.Responses["v2"] = 2;
+				Assert.AreEqual( "1.5", e.Scales.ToXml( null ).Attributes["happy1"].Value );
+			} finally {
+				System.Threading.Thread.CurrentThread.CurrentCulture = culture;
+			}
 		}
 
 		[TestMethod()]

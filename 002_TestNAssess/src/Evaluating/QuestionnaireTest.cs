@@ -81,6 +81,21 @@ namespace TestNAssess.Evaluating
             Assert.AreEqual(1f, evaluation.PageCompletion(1), 0.5f);
         }
 
+        [TestMethod()]
+        public void GroupUngroupedVariablesTest()
+        {
+            XmlDocument ddiXmlDoc = new XmlDocument();
+            ddiXmlDoc.LoadXml("<codeBook xmlns='http://www.icpsr.umich.edu/DDI'><dataDscr>" +
+                "<varGrp ID='g1' type='subject' var='V1'/><varGrp ID='g2' type='subject' var='V1'/>" +
+                "<var ID='V1' name='v1'/><var ID='V2' name='v2'/></dataDscr></codeBook>");
+            XmlNamespaceManager nsmgr = new XmlNamespaceManager(ddiXmlDoc.NameTable);
+            nsmgr.AddNamespace("ddi", Ddi.DdiUri);
+
+            // V1 stands in two groups, and V2, the last variable, in none
+            Assert.AreEqual(1, Ddi.GroupUngroupedVariables(ddiXmlDoc, nsmgr, 0));
+            Assert.IsNotNull(ddiXmlDoc.SelectSingleNode("/ddi:codeBook/ddi:dataDscr/ddi:varGrp[@var='V2']", nsmgr));
+        }
+
         /// <summary>
         /// Ensures that the default codebook DDI is used when the specified 
         /// codebook DDI is null.
@@ -382,6 +397,11 @@ namespace TestNAssess.Evaluating
             assessment = GetOnlyItem(questionnaire.Assessments);
             Assert.AreEqual("test assessment", assessment.Name);
             Assert.AreSame(questionnaire, assessment.Questionnaire, "Unpersisted assessment fails to point to parent questionnaire.");
+
+            //--- a codebook replaced by one of the same text is saved ---
+            questionnaire.Codebook = new Ddi(questionnaire.Codebook.Xml);
+            DbMgr.EndSession();
+            Assert.AreEqual(ddiXml, GetOnlyItem(DbMgr.GetList<Questionnaire>()).Codebook.Xml.OuterXml);
 
         }
 
