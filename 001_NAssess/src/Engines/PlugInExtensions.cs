@@ -45,8 +45,10 @@ namespace NAssess.Engines
 			{
 				throw new ArgumentNullException( "tagToParse" );
 			}
+			string tagName = null;
 			while( tagToParse.MoveNext() )
 			{
+				tagName = tagToParse.Current.LocalName;
 				foreach( IReportExtension extension in this.extensions )
 				{
 					if( extension.CanParseTag( tagToParse.Current.LocalName ) )
@@ -55,7 +57,7 @@ namespace NAssess.Engines
 					}
 				}
 			}
-			throw new ApplicationException( string.Format( Resources.NoPluginRespondedToTag, tagToParse.Current.LocalName ) );
+			throw new ApplicationException( string.Format( Resources.NoPluginRespondedToTag, tagName ) );
 
 		}
 		#endregion

@@ -58,8 +58,10 @@ namespace NAssess.FollowUp {
                     throw new ApplicationException("This email must first be associated with a Study.");
 
                 IDictionary<string, InvitationEmail> dictionary = this.Study.InvitationEmails;
-                dictionary.Remove(this.Name);
-				dictionary[value] = this;
+				string name = this.Name;
+				if (value == name) return;
+				dictionary.Add(value, this); // rejects a name another email of the study has
+				dictionary.Remove(name);
 			}
 		}
 

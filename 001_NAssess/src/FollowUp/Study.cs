@@ -184,8 +184,9 @@ namespace NAssess.FollowUp {
 				get { return Map[key]; }
 				set {
 					InvitationEmail former;
-					if (Map.TryGetValue(key, out former)) Adopt(former, null);
+					Map.TryGetValue(key, out former);
 					Map[key] = value;
+					if (!Map.Values.Contains(former)) Adopt(former, null);
 					Adopt(value, study);
 				}
 			}

@@ -106,7 +106,9 @@ namespace NAssess.Reporting {
 		/// not pass tests.</exception>
 		protected virtual void ValidateTemplate(XmlDocument value) {
 			XmlReaderSettings settings = new XmlReaderSettings();
-			settings.Schemas.Add("http://nassess.privodex.edu/report", new XmlTextReader(EmbeddedResources.GetFileStreamFromAssembly("/schema/Report.xsd", "NAssess")));
+			using (XmlReader schema = new XmlTextReader(EmbeddedResources.GetFileStreamFromAssembly("/schema/Report.xsd", "NAssess"))) {
+				settings.Schemas.Add("http://nassess.privodex.edu/report", schema);
+			}
 			settings.ValidationType = ValidationType.Schema;
 			settings.ValidationEventHandler += new ValidationEventHandler(report_ValidationEventHandler);
 			using (XmlReader reader = XmlReader.Create(new StringReader(value.OuterXml), settings)) {
@@ -134,7 +136,7 @@ namespace NAssess.Reporting {
 		/// </summary>
 		/// <param name="newReport">The new report.</param>
 		protected virtual void SuperValidateNewReportXml(XmlDocument newReport) {
-			if (newReport.DocumentElement.Name != "nassess:report") {
+			if (newReport.DocumentElement.LocalName != "report" || newReport.DocumentElement.NamespaceURI != "http://nassess.privodex.edu/report") {
 				throw new ArgumentException(Resources.ReportValidationExpectedRootTag);
 			}
 		}

@@ -377,7 +377,7 @@ namespace NAssess.Web {
 
 		protected override void OnLoad(EventArgs e) {
 			base.OnLoad(e);
-			if (this.Page.IsPostBack && this.AutoSave) {
+			if (this.Page.IsPostBack && this.AutoSave && this.Evaluation != null) {
 				SaveResponses();
 			}
 		}

@@ -34,7 +34,13 @@ namespace NAssess.Web {
 		
 		public LinkedReportUrl this[int index] {
 			get { return (LinkedReportUrl)list[index]; }
-			set { list[index] = value; }
+			set {
+				list[index] = value;
+				if(((IStateManager)this).IsTrackingViewState) {
+					((IStateManager)value).TrackViewState();
+					saveAll = true;
+				}
+			}
 		}
 		
 		public bool Contains(LinkedReportUrl item) {

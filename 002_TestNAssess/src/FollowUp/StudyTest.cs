@@ -220,5 +220,24 @@ namespace TestNAssess.FollowUp {
 			Assert.AreEqual(s.IncentivePools.Count, s2.IncentivePools.Count, "Incentive pools were not properly persisted.");
 			Assert.IsTrue(s2.IncentivePools.Contains(new KeyValuePair<string, IncentiveCollection>(key, coll)));
 		}
+
+		[TestMethod]
+		public void RenameInvitationEmailTest() {
+			Study s = FollowUpTestHelper.CreateConfiguration();
+			InvitationEmail only = s.InvitationEmails["only"];
+			InvitationEmail reminder = new InvitationEmail();
+			s.InvitationEmails["reminder"] = reminder;
+			try {
+				reminder.Name = "only";
+				Assert.Fail("An email took the name of another email of the study.");
+			} catch (ArgumentException) {
+			}
+			Assert.AreSame(only, s.InvitationEmails["only"]);
+			Assert.AreSame(reminder, s.InvitationEmails["reminder"]);
+			reminder.Name = "second";
+			Assert.AreEqual("second", reminder.Name);
+			Assert.AreSame(s, reminder.Study);
+			Assert.AreEqual(2, s.InvitationEmails.Count);
+		}
 	}
 }

@@ -7,6 +7,7 @@ using Microsoft.VisualStudio.TestTools.UnitTesting;
 using NAssess.Engines;
 using NAssess.Evaluating;
 using NAssess.Reporting;
+using NAssess.Web;
 using NerdBank.Tools;
 using GenderType = MetaData.Demographics.GenderType;
 
@@ -94,6 +95,20 @@ namespace TestNAssess.Reporting {
 			Assert.AreEqual("Bob", restored.Participants[1].Name);
 			Assert.AreEqual(GenderType.Male, restored.Participants[1].Gender);
 			Assert.AreEqual(1.75f, restored.Participants[1].Evaluations[0].Scales["happy1"]);
+		}
+
+		[TestMethod]
+		public void LinkedReportUrlReplacedTest() {
+			LinkedReportUrlsCollection urls = new ReportArea().LinkedReportUrls;
+			urls.Add(new LinkedReportUrl());
+			((IStateManager)urls).TrackViewState();
+			LinkedReportUrl replacement = new LinkedReportUrl();
+			replacement.UrlTemplate = "Other.aspx?page={1}";
+			urls[0] = replacement;
+			LinkedReportUrlsCollection restored = new ReportArea().LinkedReportUrls;
+			((IStateManager)restored).LoadViewState(((IStateManager)urls).SaveViewState());
+			Assert.AreEqual(1, restored.Count);
+			Assert.AreEqual("Other.aspx?page={1}", restored[0].UrlTemplate);
 		}
 
 		[TestMethod]
