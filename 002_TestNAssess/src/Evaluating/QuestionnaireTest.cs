@@ -199,7 +199,9 @@ namespace TestNAssess.Evaluating
 
             // this should revert to the default consent
             q.Consents[ptCulture] = null;
-            Assert.AreEqual<string>(q.Consents[currentCulture], q.Consent);
+            System.Threading.Thread.CurrentThread.CurrentUICulture = ptCulture;
+            Assert.AreEqual<string>("standard consent", q.Consent);
+            System.Threading.Thread.CurrentThread.CurrentUICulture = currentCulture;
         }
 
         [TestMethod()]
@@ -236,7 +238,9 @@ namespace TestNAssess.Evaluating
 
             // this should revert to the default introduction
             q.Introductions[ptCulture] = null;
-            Assert.AreEqual<string>(q.Introductions[currentCulture], q.Introduction);
+            System.Threading.Thread.CurrentThread.CurrentUICulture = ptCulture;
+            Assert.AreEqual<string>("standard Introduction", q.Introduction);
+            System.Threading.Thread.CurrentThread.CurrentUICulture = currentCulture;
         }
 
         [TestMethod()]
@@ -333,6 +337,7 @@ namespace TestNAssess.Evaluating
 
             Evaluation eval = q.StartEvaluation();
             eval.IncludeInDataSet = false;
+            mgr.Save(eval);
 
             IEnumerator<DataRow> iterator = q.GetDataTable(mgr).GetEnumerator();
             int rows = 0;

@@ -129,7 +129,7 @@ namespace TestNAssess.FollowUp {
 			Assert.IsTrue(tracker.ActiveEvent.InviteShouldBeSent);
 			tracker.ActiveEvent.SendInvite(new MailAddress("participant@mail.example"), new Uri("http://somestudy.example"));
 			Assert.IsFalse(tracker.ActiveEvent.InviteShouldBeSent);
-			Assert.IsTrue(tracker.ActiveEvent.LastInviteSentDate - DateTime.Now < TimeSpan.FromSeconds(5));
+			Assert.IsTrue(DateTime.Now - tracker.ActiveEvent.LastInviteSentDate < TimeSpan.FromSeconds(5));
 			Assert.AreEqual(1, tracker.ActiveEvent.InvitesSent);
 		}
 
