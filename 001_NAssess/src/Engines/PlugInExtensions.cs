@@ -51,7 +51,7 @@ namespace NAssess.Engines
 				tagName = tagToParse.Current.LocalName;
 				foreach( IReportExtension extension in this.extensions )
 				{
-					if( extension.CanParseTag( tagToParse.Current.LocalName ) )
+					if( extension.CanParseTag( tagName ) )
 					{
 						return extension.Parse( tagToParse.Current );
 					}

@@ -563,12 +563,7 @@ namespace NAssess.Engines.Reporting.Graphs {
 					Resources.PositiveNumberRequired
 				);
 			}
-			if (width > MaxSize || height > MaxSize) {
-				throw new ArgumentOutOfRangeException(
-					width > MaxSize ? "width" : "height",
-					string.Format(Resources.SizeAboveMaximum, MaxSize)
-				);
-			}
+			CheckSize(width, height);
 			#endregion
 			
 			MemoryStream resultStream = new MemoryStream(5*1024);

@@ -308,8 +308,7 @@ namespace NAssess.Engines.Reporting.Graphs
 				throw new ArgumentOutOfRangeException("width", width, Resources.NonNegativeValueRequired);
 			if(height < 0)
 				throw new ArgumentOutOfRangeException("height", height, Resources.NonNegativeValueRequired);
-			if(width > MaxSize || height > MaxSize)
-				throw new ArgumentOutOfRangeException(width > MaxSize ? "width" : "height", string.Format(Resources.SizeAboveMaximum, MaxSize));
+			CheckSize(width, height);
 
 			MemoryStream stream = new MemoryStream(1024 * 5);
 			BullsEyeGraph graph = new BullsEyeGraph();

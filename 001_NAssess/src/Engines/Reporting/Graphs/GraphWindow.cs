@@ -75,6 +75,13 @@ namespace NAssess.Engines.Reporting.Graphs
 			CurveCorners[5] = false;
 		}
 
+		/// <summary>Refuses a width or height that a web request asks for above <see cref="MaxSize"/>.</summary>
+		internal static void CheckSize(int width, int height)
+		{
+			if (width > MaxSize || height > MaxSize)
+				throw new ArgumentOutOfRangeException(width > MaxSize ? "width" : "height", string.Format(Resources.SizeAboveMaximum, MaxSize));
+		}
+
 		/// <summary>Renders the graph window as a JPEG to the specified stream.</summary>
 		/// <param name="stream">The stream to write the JPEG to.</param>
 		public void Render(Stream stream)

@@ -298,10 +298,7 @@ namespace NAssess.Engines.Reporting.Graphs
 				throw new ArgumentOutOfRangeException("height", height, Resources.NonNegativeValueRequired);
 			}
 
-			if (myWidth > GraphWindow.MaxSize || myHeight > GraphWindow.MaxSize)
-			{
-				throw new ArgumentOutOfRangeException(myWidth > GraphWindow.MaxSize ? "width" : "height", string.Format(Resources.SizeAboveMaximum, GraphWindow.MaxSize));
-			}
+			GraphWindow.CheckSize(myWidth, myHeight);
 
 			// get an instance of the outputstream
 			MemoryStream stream = new MemoryStream(5120);
