@@ -211,7 +211,7 @@ namespace NAssess.Engines.Reporting.Graphs {
 						return (int) (preCalcHeight * unit);
 					
 				case BarGraphStyle.Proportional:
-					return (int) (preCalcHeight * (ContentArea.Height - 5) / (float) MaxYScale);
+					return (int) (preCalcHeight * (ContentArea.Height - 5) / MaxYScale);
 				default:
 					throw new NotSupportedException(Resources.StyleNotSupported);
 			}
@@ -284,13 +284,13 @@ namespace NAssess.Engines.Reporting.Graphs {
 		/// </summary>
 		/// <param name="drawTool"></param>
 		private void drawCutOffs(Graphics drawTool) {
-			bool hasGreenCutoff = (float.IsNaN(((Bar)Bars[0]).GreenCutoff));
-			bool hasRedCutoff = (float.IsNaN(((Bar)Bars[0]).RedCutoff));
+			bool lacksGreenCutoff = (float.IsNaN(((Bar)Bars[0]).GreenCutoff));
+			bool lacksRedCutoff = (float.IsNaN(((Bar)Bars[0]).RedCutoff));
 			foreach (Bar bar in Bars) {
-				if (float.IsNaN(bar.GreenCutoff) != hasGreenCutoff) {
+				if (float.IsNaN(bar.GreenCutoff) != lacksGreenCutoff) {
 					throw new ArgumentException(Resources.BalancedCutoffsRequired);
 				}
-				if (float.IsNaN(bar.RedCutoff) != hasRedCutoff) {
+				if (float.IsNaN(bar.RedCutoff) != lacksRedCutoff) {
 					throw new ArgumentException(Resources.BalancedCutoffsRequired);
 				}
 			}
@@ -547,7 +547,7 @@ namespace NAssess.Engines.Reporting.Graphs {
 			}
 			if (maxY < 0) {
 				throw new ArgumentOutOfRangeException(
-					"MaxY", maxY,
+					"maxY", maxY,
 					Resources.PositiveNumberRequired
 				);
 			}

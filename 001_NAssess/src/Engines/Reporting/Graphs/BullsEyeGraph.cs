@@ -74,8 +74,7 @@ namespace NAssess.Engines.Reporting.Graphs
 			{
 				foreach(float pointValue in points)
 				{
-					float point = (float)pointValue;
-					this.AddPoint(point);
+					this.AddPoint(pointValue);
 				}
 			}
 
@@ -91,7 +90,7 @@ namespace NAssess.Engines.Reporting.Graphs
 			/// <param name="value">The point to add.</param>
 			private void AddPoint(float value)
 			{
-				if(value < 1 || value > 5)
+				if(value < ScaleMin || value > ScaleMax)
 					throw new System.ArgumentOutOfRangeException("value", value.ToString());
 
 				this.Points.Add(value);
@@ -163,9 +162,9 @@ namespace NAssess.Engines.Reporting.Graphs
 			
 			for(float angle = 0; angle < 2*Math.PI; angle += DivisionSize)
 			{
-				using(Brush color = new SolidBrush(Colors[colorOffset++]))
+				using(Brush brush = new SolidBrush(Colors[colorOffset++]))
 				{
-					drawTool.FillPie(color, this.TargetArea, radiansToDegrees(angle), radiansToDegrees(DivisionSize));
+					drawTool.FillPie(brush, this.TargetArea, radiansToDegrees(angle), radiansToDegrees(DivisionSize));
 				}
 				colorOffset %= Colors.Count;
 			}
@@ -190,7 +189,7 @@ namespace NAssess.Engines.Reporting.Graphs
 			
 		private float ScaleToDistanceFromCenter(float scale)
 		{
-			return this.maxDistanceFromCenter - (scale - 1) / (ScaleMax - 1) * this.maxDistanceFromCenter;
+			return this.maxDistanceFromCenter - (scale - ScaleMin) / (ScaleMax - ScaleMin) * this.maxDistanceFromCenter;
 		}
 
 
@@ -199,13 +198,13 @@ namespace NAssess.Engines.Reporting.Graphs
 			// every scale will get divisionSize of the bull's eye, and within the dividison, the number of
 			// scales is spaced evenly
 
-			float division = 0;
-			foreach(Division division2 in this.Divisions)
+			float divisionAngle = startingPoint;
+			foreach(Division division in this.Divisions)
 			{
-				float chainAngle = division + this.DivisionSize/(division2.Chains.Count + 1); // start angle of each chain
-				float chainWidth = this.DivisionSize/(division2.Chains.Count + 1);
+				float chainAngle = divisionAngle + this.DivisionSize/(division.Chains.Count + 1); // start angle of each chain
+				float chainWidth = this.DivisionSize/(division.Chains.Count + 1);
 				int chainIdx = 0;
-				foreach(Chain chain in division2.Chains)
+				foreach(Chain chain in division.Chains)
 				{
 					float previousScale = Single.NaN;
 
@@ -224,7 +223,7 @@ namespace NAssess.Engines.Reporting.Graphs
 					chainAngle += chainWidth;
 					chainIdx++;
 				}
-				division += this.DivisionSize;
+				divisionAngle += this.DivisionSize;
 			}
 		}
 
@@ -241,16 +240,16 @@ namespace NAssess.Engines.Reporting.Graphs
 			switch(pointStyle)
 			{
 			case PointStyle.LightSquare:
-				filename = BullsEyeGraph.pointImage1;
+				filename = BullsEyeGraph.lightBlueImage;
 				break;
 			case PointStyle.LightCircle:
-				filename = BullsEyeGraph.pointImage2;
+				filename = BullsEyeGraph.lightOrangeImage;
 				break;
 			case PointStyle.DarkSquare:
-				filename = BullsEyeGraph.pointImage3;
+				filename = BullsEyeGraph.darkBlueImage;
 				break;
 			case PointStyle.DarkCircle:
-				filename = BullsEyeGraph.pointImage4;
+				filename = BullsEyeGraph.darkOrangeImage;
 				break;
 			default:
 				throw new NotSupportedException(string.Format(Resources.PointStyleNotSupported, pointStyle)); 					 
@@ -348,15 +347,15 @@ namespace NAssess.Engines.Reporting.Graphs
 		private const char PointInChainIterationSeparator = '-';
 		private const char ChainInDivisionSeparator = 'c';
 
-		private const string pointImage1 = "/Engines/Reporting/graphs/Light-Blue.png";
-		private const string pointImage2 = "/Engines/Reporting/graphs/Light-Orange.png";
-		private const string pointImage3 = "/Engines/Reporting/graphs/Dark-Blue.png";
-		private const string pointImage4 = "/Engines/Reporting/graphs/Dark-Orange.png";
+		private const string lightBlueImage = "/Engines/Reporting/graphs/Light-Blue.png";
+		private const string lightOrangeImage = "/Engines/Reporting/graphs/Light-Orange.png";
+		private const string darkBlueImage = "/Engines/Reporting/graphs/Dark-Blue.png";
+		private const string darkOrangeImage = "/Engines/Reporting/graphs/Dark-Orange.png";
 
 		private static PointF polarToRect(float direction, float distance)
 		{
-			return new PointF((float)Math.Cos((float)direction) * distance,
-				(float)Math.Sin((float)direction) * distance);
+			return new PointF((float)Math.Cos(direction) * distance,
+				(float)Math.Sin(direction) * distance);
 		}
 
 		private static float radiansToDegrees(float radians)

@@ -71,8 +71,8 @@ namespace NAssess.Engines.Reporting.Graphs
 				CurveCorners[index] = true;
 			}
 
-			CurveCorners[2] = false;
-			CurveCorners[5] = false;
+			CurveCorners[(int)GraphCorner.BottomLeft] = false;
+			CurveCorners[(int)GraphCorner.InsideLeft] = false;
 		}
 
 		/// <summary>Refuses a width or height that a web request asks for above <see cref="MaxSize"/>.</summary>
@@ -266,8 +266,8 @@ namespace NAssess.Engines.Reporting.Graphs
 			}
 		}
 
-		private static Color titleBkgrndColor = Color.FromArgb(-9013642);
-		private static Color titleBkgrndColorBW = Color.FromArgb(-9013642);
+		private static Color titleBkgrndColor = Color.FromArgb(unchecked((int)0xff767676));
+		private static Color titleBkgrndColorBW = Color.FromArgb(unchecked((int)0xff767676));
 
 		protected static Color TitleBackgroundColor(bool monochromeMode)
 		{

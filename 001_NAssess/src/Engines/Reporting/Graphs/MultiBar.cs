@@ -231,7 +231,7 @@ namespace NAssess.Engines.Reporting.Graphs
 			cutoffLabel.FontSpec.Border.IsVisible = cutoffFont.Border.IsVisible;
 			this.GraphItemList.Add(cutoffLabel);
 
-			cutoffLabel = new TextItem(this.cutoffLabels[1], (float)MultiBar.CalcHeight(3.5, Max), 0, CoordType.AxisXYScale, AlignH.Center, AlignV.Top);
+			cutoffLabel = new TextItem(this.cutoffLabels[1], MultiBar.CalcHeight(3.5, Max), 0, CoordType.AxisXYScale, AlignH.Center, AlignV.Top);
 			cutoffLabel.FontSpec.Size = cutoffFont.Size;
 			cutoffLabel.FontSpec.IsItalic = cutoffFont.IsItalic;
 			cutoffLabel.FontSpec.Border.IsVisible = cutoffFont.Border.IsVisible;
@@ -301,7 +301,7 @@ namespace NAssess.Engines.Reporting.Graphs
 			GraphWindow.CheckSize(myWidth, myHeight);
 
 			// get an instance of the outputstream
-			MemoryStream stream = new MemoryStream(5120);
+			MemoryStream stream = new MemoryStream(5*1024);
 
 			MultiBar mb = new MultiBar();
 			mb.Monochrome = monochrome;
@@ -402,7 +402,7 @@ namespace NAssess.Engines.Reporting.Graphs
 			}
 
 			// set color for player
-			Color playerColor = new Color();
+			Color playerColor;
 			if (base.CurveList.NumBars == 0)
 			{
 				// when participant
@@ -465,7 +465,7 @@ namespace NAssess.Engines.Reporting.Graphs
 			string[] labels = new string[] {"label1", "label2", "label3"};
 
 			// get an instance of the outputstream
-			MemoryStream stream = new MemoryStream(5120);
+			MemoryStream stream = new MemoryStream(5*1024);
 
 			MultiBar mb = new MultiBar();
 
