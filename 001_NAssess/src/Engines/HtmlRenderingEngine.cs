@@ -37,10 +37,8 @@ namespace NAssess.Engines
 					webDirectRequest = null;
 				XmlDocument doc = new XmlDocument();
 				doc.AppendChild(doc.CreateElement(null, "script", "http://www.w3.org/1999/xhtml"));
-				if("JavaScript1.1".Length > 0)
-					doc.DocumentElement.SetAttribute("language", "JavaScript1.1");
-				if("text/javascript".Length > 0)
-					doc.DocumentElement.SetAttribute("type", "text/javascript");
+				doc.DocumentElement.SetAttribute("language", "JavaScript1.1");
+				doc.DocumentElement.SetAttribute("type", "text/javascript");
 
 				if(this.engine.WebDirectUrl == null || webDirectRequest == null)
 				{

@@ -19,7 +19,7 @@ namespace NAssess.Engines
 
     public virtual Stream ToPdf( bool monochrome )
     {
-			MemoryStream memoryStream = new MemoryStream( 153600 );
+			MemoryStream memoryStream = new MemoryStream( 150 * 1024 );
 			this.ToPdf( memoryStream, monochrome );
       memoryStream.Position = 0;
       return memoryStream;

@@ -44,7 +44,7 @@ namespace NAssess.Engines.Questionnaire
 		public override void ToPdf(Stream outStream, bool monochrome)
 		{
 			this.FOtoPdfEngine.PdfStream = outStream;
-			this.Questionnaire.FOEngine.ToFO(monochrome, new NAssess.Engines.FORenderingEngine.InlineFormatter(this.FOtoPdfEngine.Render));
+			this.Questionnaire.FOEngine.ToFO(monochrome, this.FOtoPdfEngine.Render);
 		}
 	}
 }

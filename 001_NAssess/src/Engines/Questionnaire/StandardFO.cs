@@ -79,11 +79,11 @@ namespace NAssess.Engines.Questionnaire
 			InitXsltParams(monochrome);
 
 			OnRendering(null);
-			using (MemoryStream intermediaryHtmlStream = new MemoryStream(50 * 1024)) {
+			using (MemoryStream intermediaryFOStream = new MemoryStream(50 * 1024)) {
 				// we need an intermediary stream to work with so that the
 				// inline formatter can read it after the transformation
 				// is done.
-				XmlTextWriter writer = new XmlTextWriter(intermediaryHtmlStream, Encoding.Unicode);
+				XmlTextWriter writer = new XmlTextWriter(intermediaryFOStream, Encoding.Unicode);
 				XmlTextReader codebookReader = new XmlTextReader(new StringReader(Questionnaire.Codebook.XmlString));
 				codebookReader.XmlResolver = null;
 				Xslt.Transform(codebookReader, XsltArguments, writer);
@@ -91,13 +91,13 @@ namespace NAssess.Engines.Questionnaire
 				// rewind the stream, so that the inline formatter can read it
 				// from the beginning.
 				writer.Flush();
-				intermediaryHtmlStream.Position = 0;
-				intermediaryHtmlStream.WriteTo(outStream);
+				intermediaryFOStream.Position = 0;
+				intermediaryFOStream.WriteTo(outStream);
 
 				// Send FO off to processor
 				try {
 					if (inlineFOFormatter != null) {
-						inlineFOFormatter(intermediaryHtmlStream);
+						inlineFOFormatter(intermediaryFOStream);
 					}
 				} catch (Exception ex) {
 					throw new FORenderingException("Error during FO formatting callback.", ex);
@@ -107,7 +107,7 @@ namespace NAssess.Engines.Questionnaire
 			}
 		}
 
-		private void InitXsltParams(bool Monochrome)
+		private void InitXsltParams(bool monochrome)
 		{
 			if (LogoImageUrl != null)
 				SetXsltParam("logoUrl", string.Empty, new Uri(ImagesWithTextDirectory, LogoImageUrl).AbsoluteUri);

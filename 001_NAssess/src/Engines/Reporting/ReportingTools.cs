@@ -75,9 +75,9 @@ namespace NAssess.Engines.Reporting
 			XmlDocument returnValue = new XmlDocument();
 
 			// create a basic XmlDoc, contianing a root node & two element nodes
-			XmlNode root = (XmlNode) returnValue.AppendChild( returnValue.CreateElement( "cutoffs" ) );
-			XmlElement cutOffsGreen = (XmlElement) root.AppendChild( returnValue.CreateElement( "green" ) );
-			XmlElement cuttoffsRed = (XmlElement) root.AppendChild( returnValue.CreateElement( "red" ) );
+			XmlNode root = returnValue.AppendChild( returnValue.CreateElement( "cutoffs" ) );
+			XmlElement cutoffsGreen = (XmlElement) root.AppendChild( returnValue.CreateElement( "green" ) );
+			XmlElement cutoffsRed = (XmlElement) root.AppendChild( returnValue.CreateElement( "red" ) );
 
 			//Retrieve each analysisScale from the codebook that has a concept vocab
 			XPathNodeIterator analysisScales = questionnaire.Codebook.Select(
@@ -85,8 +85,8 @@ namespace NAssess.Engines.Reporting
 			while ( analysisScales.MoveNext() )
 			{
 				XPathNavigator nScale = analysisScales.Current;
-				addCutoffAttribute( nScale, cutOffsGreen, gender, 'G', questionnaire );
-				addCutoffAttribute( nScale, cuttoffsRed, gender, 'R', questionnaire );
+				addCutoffAttribute( nScale, cutoffsGreen, gender, 'G', questionnaire );
+				addCutoffAttribute( nScale, cutoffsRed, gender, 'R', questionnaire );
 			}
 
 			return returnValue;

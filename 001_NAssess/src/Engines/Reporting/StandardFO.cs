@@ -101,8 +101,8 @@ namespace NAssess.Engines.Reporting
 		{
 			SetXsltExtensionObject("http://renvano.privodex.edu/exslt/strings", new NerdBank.Tools.Exslt.ExsltStrings());
 			SetXsltExtensionObject(CultureNamespace, new CultureAssist(typeof(StandardHtml)));
-			SetXsltExtensionObject("http://nassess.privodex.edu/rendering/report/standardextensions", new XsltStdExtensions());
-			SetXsltExtensionObject("http://nassess.privodex.edu/report/extensions", Plugins);
+			SetXsltExtensionObject(ReportingTools.NAssessReportingStandardExtensionsNamespace, new XsltStdExtensions());
+			SetXsltExtensionObject(ReportingTools.NAssessReportingExtensionsNamespace, Plugins);
 		}
 
 		public void InitXsltParams(bool monochrome)
@@ -135,7 +135,7 @@ namespace NAssess.Engines.Reporting
 			}
 		}
 
-		public override void ToFO(Stream outStream, bool Monochrome, InlineFormatter inlineFOFormatter)
+		public override void ToFO(Stream outStream, bool monochrome, InlineFormatter inlineFOFormatter)
 		{
 			if (Report == null)
 				throw new InvalidOperationException(Resources.SetReportFirst);
@@ -144,17 +144,17 @@ namespace NAssess.Engines.Reporting
 			if (!outStream.CanWrite)
 				throw new ArgumentException(Resources.StreamUnwritable, "outStream");
 
-			InitXsltParams(Monochrome);
+			InitXsltParams(monochrome);
 
 			SetXsltParam("participants", String.Empty, UserDataXml.CreateNavigator().Select("/participants/*"));
 			SetXsltParam("codebook", String.Empty, Report.Assessment.Questionnaire.Codebook.XPath.CreateNavigator().Select("*"));
 
 			OnRendering(null);
-			using (MemoryStream intermediaryHtmlStream = new MemoryStream(50 * 1024)) {
+			using (MemoryStream intermediaryFOStream = new MemoryStream(50 * 1024)) {
 				// we need an intermediary stream to work with so that the
 				// inline formatter can read it after the transformation
 				// is done.
-				XmlTextWriter writer = new XmlTextWriter(intermediaryHtmlStream, System.Text.Encoding.Unicode);
+				XmlTextWriter writer = new XmlTextWriter(intermediaryFOStream, System.Text.Encoding.Unicode);
 				XmlTextReader templateReader = new XmlTextReader(new StringReader(Report.Assessment.Template.XmlString));
 				templateReader.XmlResolver = null;
 				xslt.Transform(templateReader, XsltArguments, writer);
@@ -162,11 +162,11 @@ namespace NAssess.Engines.Reporting
 				// rewind the stream, so that the inline formatter can read it
 				// from the beginning.
 				writer.Flush();
-				intermediaryHtmlStream.Position = 0;
-				intermediaryHtmlStream.WriteTo(outStream);
+				intermediaryFOStream.Position = 0;
+				intermediaryFOStream.WriteTo(outStream);
 				try {
 					if (inlineFOFormatter != null) {
-						inlineFOFormatter(intermediaryHtmlStream);
+						inlineFOFormatter(intermediaryFOStream);
 					}
 				} catch (Exception ex) {
 					throw new FORenderingException("Error during FO formatting callback.", ex);
