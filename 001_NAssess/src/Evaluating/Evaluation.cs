@@ -519,12 +519,12 @@ namespace NAssess.Evaluating {
 				int totalQuestions = 0;
 				float total = 0;
 
-				foreach (XPathNavigator scontainer in allvars) {
-					object nullableResponse = Evaluation.Responses[scontainer.GetAttribute("name", "")];
+				foreach (XPathNavigator variableNode in allvars) {
+					object nullableResponse = Evaluation.Responses[variableNode.GetAttribute("name", "")];
 					if (nullableResponse != null) {
-						float stotal = System.Convert.ToSingle(nullableResponse);
-						if (!(stotal < 0)) {
-							total += reverseVars.Contains(scontainer.GetAttribute("ID", "")) ? ReverseVariableValue(scontainer, stotal) : stotal;
+						float responseValue = System.Convert.ToSingle(nullableResponse);
+						if (!(responseValue < 0)) {
+							total += reverseVars.Contains(variableNode.GetAttribute("ID", "")) ? ReverseVariableValue(variableNode, responseValue) : responseValue;
 							totalQuestions++;
 						}
 					}
@@ -548,9 +548,7 @@ namespace NAssess.Evaluating {
 				}
 
 				// Reverse the score.
-				float returnVal = rangeMin + rangeMax - value;
-
-				return returnVal;
+				return rangeMin + rangeMax - value;
 			}
 
 			public class Enumerator {

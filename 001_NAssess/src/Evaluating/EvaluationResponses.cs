@@ -148,7 +148,7 @@ namespace NAssess.Evaluating {
 		/// from a call to <see cref="ToXml"/>.</param>
 		public virtual void FromXml(XmlNode node) {
 			if (node.HasChildNodes || node.Name != "responses") {
-				throw new ArgumentException("Responses not provided in required schema.", "xmlResponses");
+				throw new ArgumentException("Responses not provided in required schema.", "node");
 			}
 
 			lock (this) {
