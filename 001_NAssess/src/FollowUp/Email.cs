@@ -119,14 +119,14 @@ namespace NAssess.FollowUp
 		if ( args == null )
 			throw new ArgumentNullException( "args" );
 
-		object[] formatString = new object[ args.Length + 1 ];
-		formatString[ 0 ] = recipient.DisplayName;
-		args.CopyTo( formatString, 1 );
+		object[] formatArgs = new object[ args.Length + 1 ];
+		formatArgs[ 0 ] = recipient.DisplayName;
+		args.CopyTo( formatArgs, 1 );
 
 		//creates and sets the email variables and sends it
 		MailMessage emailMessage = new MailMessage( this.From, recipient );
 		emailMessage.Subject = this.Subject;
-		emailMessage.Body = string.Format( this.Body, formatString );
+		emailMessage.Body = string.Format( this.Body, formatArgs );
 		emailMessage.IsBodyHtml = this.IsHtml;
 
 		SmtpClient client = new SmtpClient();

@@ -108,18 +108,18 @@ namespace NAssess.FollowUp
 
 		public override bool Equals(object obj)
 		{
-			EvaluationTracker eventToTest = obj as EvaluationTracker;
-			if ( eventToTest == null )
+			EvaluationTracker other = obj as EvaluationTracker;
+			if ( other == null )
 			{
 				return false;
 			}
-			if( this.Id == default( int ) && eventToTest.Id == default( int ) )
+			if( this.Id == default( int ) && other.Id == default( int ) )
 			{
 				return base.Equals(obj);
 			}
 			else
 			{
-				return this.Id == eventToTest.Id;
+				return this.Id == other.Id;
 			}
 		}
 		

@@ -398,8 +398,8 @@ namespace NAssess.FollowUp
 			if (Id == 0)
 				return base.GetHashCode();
 			else {
-				string testClassName = System.Reflection.MethodInfo.GetCurrentMethod().DeclaringType.FullName;
-				return (testClassName + "#" + Id.ToString()).GetHashCode();
+				string className = System.Reflection.MethodInfo.GetCurrentMethod().DeclaringType.FullName;
+				return (className + "#" + Id.ToString()).GetHashCode();
 			}
 		}
 

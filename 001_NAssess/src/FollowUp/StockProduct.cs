@@ -46,7 +46,7 @@ namespace NAssess.FollowUp {
 			if (this.Id == 0) { //if this one is new
 				return base.GetHashCode();
 			}
-			//appease FxCopy below; don't require TName.FullName, just [TypeOfTNameInstead].FullName
+			//appease FxCop below; don't require TName.FullName, just [TypeOfTNameInstead].FullName
 			string data = MethodInfo.GetCurrentMethod().DeclaringType.FullName + "#" + this.Id; 
 			return data.GetHashCode();
 		}

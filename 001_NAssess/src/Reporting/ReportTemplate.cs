@@ -6,6 +6,7 @@ namespace NAssess.Reporting {
 	using System.Xml.Schema;
 	using System.Xml.XPath;
 	using NerdBank.Tools;
+	using NAssess.Engines.Reporting;
 
 	/// <summary>
 	/// Represents a report template picked by the Assessment designer.
@@ -107,7 +108,7 @@ namespace NAssess.Reporting {
 		protected virtual void ValidateTemplate(XmlDocument value) {
 			XmlReaderSettings settings = new XmlReaderSettings();
 			using (XmlReader schema = new XmlTextReader(EmbeddedResources.GetFileStreamFromAssembly("/schema/Report.xsd", "NAssess"))) {
-				settings.Schemas.Add("http://nassess.privodex.edu/report", schema);
+				settings.Schemas.Add(ReportingTools.NAssessReportingNamespace, schema);
 			}
 			settings.ValidationType = ValidationType.Schema;
 			settings.ValidationEventHandler += new ValidationEventHandler(report_ValidationEventHandler);
@@ -136,7 +137,7 @@ namespace NAssess.Reporting {
 		/// </summary>
 		/// <param name="newReport">The new report.</param>
 		protected virtual void SuperValidateNewReportXml(XmlDocument newReport) {
-			if (newReport.DocumentElement.LocalName != "report" || newReport.DocumentElement.NamespaceURI != "http://nassess.privodex.edu/report") {
+			if (newReport.DocumentElement.LocalName != "report" || newReport.DocumentElement.NamespaceURI != ReportingTools.NAssessReportingNamespace) {
 				throw new ArgumentException(Resources.ReportValidationExpectedRootTag);
 			}
 		}
@@ -149,8 +150,8 @@ namespace NAssess.Reporting {
 		protected internal static void AddNamespaces(XmlNamespaceManager nsmgr) {
 			if (nsmgr == null) throw new ArgumentNullException("nsmgr");
 
-			nsmgr.AddNamespace("nassess", "http://nassess.privodex.edu/report");
-			nsmgr.AddNamespace("xhtml", "http://www.w3.org/1999/xhtml");
+			nsmgr.AddNamespace("nassess", ReportingTools.NAssessReportingNamespace);
+			nsmgr.AddNamespace("xhtml", ReportingTools.XHtmlNamespace);
 		}
 
 		/// <summary>
@@ -159,7 +160,7 @@ namespace NAssess.Reporting {
 		/// </summary>
 		/// <param name="nameTable">The name table the new XmlNamespaceManager uses.</param>
 		protected internal static XmlNamespaceManager AddNamespaces(XmlNameTable nameTable) {
-			if (nameTable == null) throw new ArgumentNullException("nametable");
+			if (nameTable == null) throw new ArgumentNullException("nameTable");
 
 			XmlNamespaceManager namespaceManager = new XmlNamespaceManager(nameTable);
 			AddNamespaces(namespaceManager);
@@ -195,11 +196,11 @@ namespace NAssess.Reporting {
 		/// Creates an instance of an <see cref="XmlNamespaceManager"/> fully
 		/// loaded with NAssess and other needed namespace mappings.
 		/// </summary>
-		/// <param name="xpath">The navigator to inspect for its namespace table.</param>
-		protected internal static XmlNamespaceManager AddNamespaces(XPathNavigator xpath) {
-			if (xpath == null) throw new ArgumentNullException("xpath");
+		/// <param name="navigator">The navigator to inspect for its namespace table.</param>
+		protected internal static XmlNamespaceManager AddNamespaces(XPathNavigator navigator) {
+			if (navigator == null) throw new ArgumentNullException("navigator");
 
-			return AddNamespaces(xpath.NameTable);
+			return AddNamespaces(navigator.NameTable);
 		}
 
 		public static XPathNodeIterator Select(string xpath, XPathNavigator startNode) {
