@@ -461,8 +461,8 @@ namespace NAssess.Web {
 		/// <param name="defaultValue">The value to return when the viewstate has no entry for <i>key</i>.</param>
 		/// <returns>The value of the viewstate, or the default value if the viewstate does not include the entry.</returns>
 		protected object GetViewState(string key, object defaultValue) {
-			object z = this.ViewState[key];
-			if (z != null) { return z; }
+			object value = this.ViewState[key];
+			if (value != null) { return value; }
 			return defaultValue;
 		}
 

@@ -87,8 +87,8 @@ namespace NAssess.Web {
 			}
 		}
 
-		// Implements IStateManagement Interface
-		// =====================================
+		// Implements IStateManager Interface
+		// ==================================
 
 		// Methods
 		// -------

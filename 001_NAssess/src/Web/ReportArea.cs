@@ -403,7 +403,7 @@ namespace NAssess.Web {
 		/// <summary>
 		/// A collection of subscribers to the <see cref="PageNumberChanged"/> event.
 		/// </summary>
-		private EventHandler PageNumberChangedEvent;
+		private EventHandler pageNumberChanged;
 
 		/// <summary>
 		/// Triggered when the <see cref="PageNumber"/> property changes.
@@ -413,16 +413,16 @@ namespace NAssess.Web {
 		Description("Fires when the PageNumber attribute changes.")
 		]
 		public event EventHandler PageNumberChanged {
-			add { this.PageNumberChangedEvent += value; }
-			remove { this.PageNumberChangedEvent -= value; }
+			add { this.pageNumberChanged += value; }
+			remove { this.pageNumberChanged -= value; }
 		}
 
 		/// <summary>
 		/// Raises the <see cref="PageNumberChanged"/> event.
 		/// </summary>
 		protected virtual void OnPageNumberChanged() {
-			if (this.PageNumberChangedEvent != null) {
-				this.PageNumberChangedEvent(this, null);
+			if (this.pageNumberChanged != null) {
+				this.pageNumberChanged(this, null);
 			}
 		}
 
