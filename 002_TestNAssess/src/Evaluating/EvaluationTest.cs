@@ -121,7 +121,7 @@ namespace TestNAssess.Evaluating
 		{
 			e.Responses["v1"] = 5;
 			e.Responses["v2"] = 3;
-			Assert.AreEqual<float>( 0.333333343f, e.PageCompletion( 1 ) );
+			Assert.AreEqual<float>( 1f / 3, e.PageCompletion( 1 ) );
 		}
 
 		/// <summary>
