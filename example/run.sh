@@ -8,10 +8,10 @@ cd "$(dirname "$0")/.."
 PORT=${PORT:-8080} FCGI_PORT=${FCGI_PORT:-9000} SMTP_PORT=${SMTP_PORT:-2525}
 SITE=${SITE:-${TMPDIR:-/tmp}/nassess-example}
 
-dotnet build 001_NAssess/NAssess.csproj -nologo -v q
+dotnet build NAssess/NAssess.csproj -nologo -v q
 mkdir -p "$SITE/bin" "$SITE/App_Data" "$SITE/nginx"
 cp -r example/site/. "$SITE/"
-cp 001_NAssess/bin/Debug/net48/*.dll "$SITE/bin/"
+cp NAssess/bin/Debug/net48/*.dll "$SITE/bin/"
 sed -i "s/port=\"2525\"/port=\"$SMTP_PORT\"/" "$SITE/web.config"
 
 for port in $PORT $FCGI_PORT $SMTP_PORT; do
